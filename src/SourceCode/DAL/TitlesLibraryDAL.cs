@@ -1,0 +1,300 @@
+namespace Calvirel.BrabeLor.DAL
+{
+    using Calvirel.BrabeLor.Models;
+    using Calvirel.BrabeLor.Utils;
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
+    using System.Windows.Media.Imaging;
+    using System.Xml.Linq;
+    using System.Drawing;
+
+    /// <summary>
+    /// Title Library Data Access Layer
+    /// </summary>
+    public class TitlesLibraryDAL : LibraryXML
+    {
+        private const string CLIP = "clip"; //use for Title base
+        private const string TITLE = "title"; //use for clipLibraryManager
+        private const string CREDIT = "credit";//use for credit base
+        private const string ITEM = "item";
+        private const string TEXTAREAS = "textareas";
+
+        private static TitlesLibraryDAL m_dal;
+        public static TitlesLibraryDAL GetInstance()
+        {
+            if (m_dal == null)
+            {
+                m_dal = new TitlesLibraryDAL();
+            }
+            return m_dal;
+        }
+
+        #region Constructor
+
+        public TitlesLibraryDAL()
+        {
+            m_collectionElementName = CLIP;
+            m_libraryXmlFile = Folders.GetTitleLibraryXMLFile();
+            if (!File.Exists(m_libraryXmlFile))
+            {
+                Trace.Warning("Title Library DAL: Initialized. Unable to find the library file. {0}", m_libraryXmlFile);
+                m_rootElement = CreateXMLDoc();
+                return;
+            }
+
+            try
+            {
+                m_rootElement = XElement.Load(m_libraryXmlFile);
+                XAttribute version = m_rootElement.Attribute(VERSION);
+                if ((version != null) && (IsUpdateNeeded(version.ToString())))
+                {
+                    Trace.Warning("the version of clip library Xml file  {0}  is incorrect.", (string)version);
+                    m_rootElement = CreateXMLDoc();
+                }
+            }
+            catch (Exception exp)
+            {
+                Trace.Warning("Title Library DAL: Error loading library xml file.", exp);
+                m_rootElement = CreateXMLDoc();
+                throw new ApplicationException(Properties.Resources.MSG_TitleLoadFail);
+            }
+        }
+        protected override bool IsUpdateNeeded(string version)
+        {
+            bool Result = false;
+            return Result;
+        }
+        #endregion
+
+        #region Public functions
+
+        public bool GetLibraryItemAt(int index, ref Guid uniqueID, ref string name, ref string fullPath, ref BitmapSource thumbNail, ref TimeSpan duration, ref List<TextArea> supportedAreas, ref LibraryName type, ref SourceType sourceType)
+        {
+            if (m_rootElement == null)
+            {
+                return false;
+            }
+
+            bool res = false;
+            try
+            {
+                IEnumerable<XElement> clipElems = from c in m_rootElement.Descendants(CLIP)
+                                                  select c;
+
+                int totalCount = clipElems.Count();
+                if ((index >= 0) && (totalCount > index))
+                {
+                    XElement clipElem = clipElems.ElementAt(index);
+                    uniqueID = ConvertToGuid(clipElem.Attribute(UNIQUEID).Value);
+                    name = GetValidStringValue(clipElem, NAME);
+                    fullPath = GetValidStringValue(clipElem, FULLPATH);
+                    fullPath = Folders.GetTitleFilePath(fullPath);
+                    duration = GetValidTimeSpanValue(clipElem, DURATION);
+
+                    string thumbNailData = GetValidStringValue(clipElem, THUMBNAIL);
+                    if (string.IsNullOrEmpty(thumbNailData))
+                    {
+                        thumbNail = null;
+                    }
+                    else
+                    {
+                        thumbNail = SelfDefineConvert.ConvertStringToBitmapSource(thumbNailData);
+                    }
+                    type = ConvertStringToLibraryName(GetValidStringValue(clipElem, TYPE));
+                    supportedAreas = GetTextAreas(clipElem);
+                    sourceType = ConvertIntToSourceType(GetValidIntValue(clipElem, SOURCETYPE));
+                    res = true;
+                }
+            }
+            catch (Exception exp)
+            {
+                Trace.Error("Title Library DAL: Error when getting clip from the library.", exp);
+                throw;
+            }
+            return res;
+        }
+
+        public bool AddItem(Guid guid, string name, string fullPath, BitmapSource thumbNail, TimeSpan duration)
+        {
+            bool bRes = false;
+            try
+            {
+                TimeSpan timeCode = TimeSpan.Zero;
+                string sThumbNailPath = string.Empty;
+                XElement clipElem = new XElement(CLIP,
+                        new XAttribute(UNIQUEID, guid.ToString()),
+                        new XAttribute(NAME, name),
+                        new XAttribute(FULLPATH, fullPath),
+                        new XAttribute(DURATION, timeCode.ToString()),
+                        new XAttribute(THUMBNAIL, sThumbNailPath)
+                     );
+                m_rootElement.Add(clipElem);
+                bRes = true;
+            }
+            catch (Exception exp)
+            {
+                Trace.Error("Title Library DAL: Error when adding clip to library.", exp);
+                throw;
+            }
+            finally
+            {
+                m_rootElement.Save(m_libraryXmlFile);
+            }
+            return bRes;
+        }
+
+        /// <summary>
+        /// Remove the clip from library.
+        /// </summary>
+        /// <param name="guid"></param>
+        public bool RemoveClip(string guid)
+        {
+            bool bRes = false;
+            try
+            {
+                IEnumerable<XElement> clipElems = from c in m_rootElement.Descendants(CLIP)
+                                                  where string.Compare(GetValidStringValue(c, UNIQUEID), guid, true) == 0
+                                                  select c;
+
+                foreach (XElement clipElem in clipElems)
+                {
+                    clipElem.Remove();
+                    bRes = true;
+                    break;
+                }
+            }
+            catch (Exception exp)
+            {
+                Trace.Error("Title Library DAL: Error when removing clip from library.", exp);
+                throw;
+            }
+            finally
+            {
+                if (m_rootElement != null)
+                {
+                    if (bRes)
+                    {
+                        m_rootElement.Save(m_libraryXmlFile);
+                    }
+                }
+            }
+            return bRes;
+        }
+
+        public void Save()
+        {
+            try
+            {
+                m_rootElement.Save(m_libraryXmlFile);
+            }
+            catch (Exception exp)
+            {
+                Trace.Error("Title Library DAL: Error when save the clip library.", exp);
+                throw;
+            }
+        }
+
+        public void UpdateTitle(string guid, DateTime lastModifiedTime, BitmapSource thumbNail, TimeSpan duration)
+        {
+            // not supported.
+            throw new NotSupportedException("Update Title not supported.");
+        }
+
+        /// <summary>
+        /// Moves the item at guid before the item with the guid after
+        /// </summary>
+        /// <param name="guid"></param>
+        /// <param name="guidAfter"></param>
+        public void Move(string guid, string guidAfter)
+        {
+            throw new NotSupportedException("This method is not supported right now.");
+        }
+
+        /// <summary>
+        /// Renames the item with the guid and name
+        /// </summary>
+        /// <param name="guid"></param>
+        /// <param name="name"></param>
+        /// <param name="newName"></param>
+        public bool Rename(string guid, string name, string newName)
+        {
+            throw new NotSupportedException("This method is not supported right now.");
+        }
+
+        public Boolean AddTitleItemToRootElement(ILibraryItem item)
+        {
+            Boolean renameResult = false;
+            m_libraryXmlFile = Folders.GetClipLibraryXMLFile();
+            string element_name = TITLE;
+            if (item == null)
+            {
+                return renameResult;
+            }
+            if (m_clipelement == null)
+            {
+                try
+                {
+                    m_libraryXmlFile = Folders.GetClipLibraryXMLFile();
+                    m_clipelement = XElement.Load(m_libraryXmlFile);
+                    XAttribute version = m_clipelement.Attribute(VERSION);
+                    if ((version != null) && (IsUpdateNeeded(version.ToString())))
+                    {
+                        Trace.Warning("the version of clip library Xml file  {0}  is incorrect.", (string)version);
+                        m_clipelement = CreateXMLDoc();
+                    }
+                }
+                catch (Exception exp)
+                {
+                    m_clipelement = CreateXMLDoc();
+                    Trace.Error("TilteLibraryDAL : failed to laod the xml file At AddTitleItemToRootElement", exp);
+                }
+            }
+
+            try
+            {
+                TitleItem titleItem = item as TitleItem;
+                string sThumbNailPath = SaveClipLibraryItemThumbNail(titleItem.ThumbNail, titleItem.Name);
+                if (titleItem.LibraryType == LibraryName.CREDIT)
+                {
+                    element_name = CREDIT;
+                }
+                XElement newClip = new XElement(CLIP, new XAttribute(TYPE, element_name));
+                XElement newItem = new XElement(ITEM,
+                        new XAttribute(UNIQUEID, titleItem.UniqueID.ToString()),
+                        new XAttribute(NAME, titleItem.Name),
+                        new XAttribute(FULLPATH, titleItem.FullPath),
+                        new XAttribute(SOURCETYPE, ConvertSourceTypeToInt(item.SourceType)),
+                        new XAttribute(DURATION, (titleItem.StopTime - titleItem.StartTime).ToString()),
+                        new XAttribute(THUMBNAILPATH, sThumbNailPath)
+                     );
+                XElement xm = new XElement(TEXTAREAS);
+                SaveTextAreas(xm, titleItem.SupportedAreas);
+                newItem.Add(xm);
+                newClip.Add(newItem);
+
+                m_clipelement.AddFirst(newClip);
+                m_clipelement.Save(m_libraryXmlFile);
+                renameResult = true;
+            }
+            catch (Exception ex)
+            {
+                Trace.Error("ClipLibrary fail to Add the TitleItem to Xml Element,Error : ", ex);
+            }
+
+            return renameResult;
+        }
+
+        public string SaveClipLibraryItemThumbNail(BitmapSource itemThumbNailSource, string itemName)
+        {
+            string txtThumbnailPath;
+            System.Drawing.Image img = SelfDefineConvert.ConvertBitmapSourceToImage(itemThumbNailSource);
+            txtThumbnailPath = Folders.CreatClipLibraryThumbNailPath(itemName);
+            img.Save(txtThumbnailPath);
+            return txtThumbnailPath;
+        }
+
+        #endregion
+    }
+}
