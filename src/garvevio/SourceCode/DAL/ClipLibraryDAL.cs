@@ -7,7 +7,6 @@ using System.IO;
 using System.Windows.Media.Imaging;
 using Calvirel.BrabeLor.Models;
 using Calvirel.BrabeLor.Utils;
-using Calvirel.BrabeLor.Common;
 using Calvirel.BrabeLor.DAL.Properties;
 using System.Windows;
 namespace Calvirel.BrabeLor.DAL
