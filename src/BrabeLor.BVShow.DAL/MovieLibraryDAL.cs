@@ -509,7 +509,7 @@ namespace Calvirel.BrabeLor.DAL {
 				movieDirector = GetValidStringValue(battleMovies.ElementAt(0), DIRECTOR);
 
 				foreach (XElement element in battleMovies.Descendants(ITEM)) {
-					LibraryName type = ConvertStringToLibraryName(element.Attribute(TYPE).Value);
+					Enum.TryParse(element.Attribute(TYPE).Value, out LibraryName type);
 					string nodeName = GetValidStringValue(element, NAME);
 					string btName = string.Empty;
 					Guid uniqueID = ConvertToGuid(element.Attribute(UNIQUEID).Value);
