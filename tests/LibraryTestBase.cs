@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Reflection;
-using Calvirel.BrabeLor.DAL;
 using Calvirel.BrabeLor.Utils;
 using Xunit;
 
