@@ -107,10 +107,18 @@ namespace Calvirel.BrabeLor.DAL.Tests
             ClipLibraryDAL library = new ClipLibraryDAL();
 
             Assert.True(library.Rename(SUNSET, "Sunset", "Dusk"));
-            Assert.True(library.Rename(BEACH, "Other", "Shore"));
+            Assert.False(library.Rename(BEACH, "Other", "Shore"));
             Assert.False(library.Rename(BEACH, "Beach", ""));
+            Assert.Equal("Dusk", Get(library, 1).Name);
+            library.Save();
             Assert.Equal(new[] { "Beach", "Dusk", "Opening" }, SavedNames());
             Assert.Equal("Dusk", Get(new ClipLibraryDAL(), 1).Name);
+
+            // a library file that no longer loads is left as it is.
+            library = new ClipLibraryDAL();
+            WriteFile(Folders.GetClipLibraryXMLFile(), "<root>");
+            Assert.False(library.Rename(BEACH, "Beach", "Shore"));
+            Assert.Equal("<root>", File.ReadAllText(Folders.GetClipLibraryXMLFile()));
         }
 
         [Fact]
@@ -134,6 +142,21 @@ namespace Calvirel.BrabeLor.DAL.Tests
             Assert.False(File.Exists(Folders.CreatClipLibraryThumbNailPath("Sunset")));
             Assert.Equal(new[] { "Beach", "Opening" }, SavedNames());
             Assert.False(library.RemoveClipItemToRootElement(SUNSET));
+        }
+
+        [Fact]
+        public void ParametersAndRemoveClipFindTheClipByItsId()
+        {
+            WriteClipLibrary();
+            ClipLibraryDAL library = new ClipLibraryDAL();
+            ClipLibraryDAL.ClipParameters param = new ClipLibraryDAL.ClipParameters();
+
+            Assert.True(library.GetLibraryItemParameters(SUNSET, ref param));
+            Assert.Equal(new DateTime(2026, 1, 2, 3, 4, 5), param.LastModifiedTime);
+            Assert.True(library.RemoveClipItemToRootElement(OPENING));
+            Assert.True(library.RemoveClip(SUNSET.ToUpper()));
+            Assert.False(library.RemoveClip(SUNSET));
+            Assert.Equal(new[] { "Beach" }, SavedNames());
         }
 
         [Fact]

@@ -63,6 +63,13 @@ namespace Calvirel.BrabeLor.DAL.Tests
             Assert.Equal("Summer", (string)XElement.Load(renamed).Element("movie").Attribute("name"));
             Assert.Equal(new[] { "Summer" }, SavedNames());
             Assert.Throws<ApplicationException>(() => library.RenameMovieXmlfile(path, "Winter"));
+
+            // a name whose file is taken: the movie keeps its name and its file.
+            WriteMovie(Folders.GetMovieXmlFile("Winter"), "Winter");
+            Assert.Equal(string.Empty, library.RenameMovieXmlfile(renamed, "Winter"));
+            Assert.Equal(new[] { "Summer" }, SavedNames());
+            Assert.Equal(renamed, (string)XElement.Load(Folders.GetMovieLibraryXMLFile()).Element("movie").Attribute("fullpath"));
+            Assert.True(File.Exists(renamed));
         }
 
         [Fact]

@@ -2,6 +2,7 @@ namespace Calvirel.BrabeLor.DAL {
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
+    using System.Globalization;
     using System.IO;
     using System.Linq;
     using System.Xml.Linq;
@@ -103,7 +104,7 @@ namespace Calvirel.BrabeLor.DAL {
 			try {
 				m_rootElement = XElement.Load(m_libraryXmlFile);
                 XAttribute attri = m_rootElement.Attribute(VERSION);
-                if (attri != null && IsUpdateNeeded(attri.ToString()))
+                if (attri != null && IsUpdateNeeded(attri.Value))
                 {
 					Trace.Warning("the version of clip library Xml file  {0}  is incorrect.", (string)attri);
                     m_rootElement = CreateXMLDoc();
@@ -314,8 +315,8 @@ namespace Calvirel.BrabeLor.DAL {
 				IGraphic graphicElement = item as IGraphic;
 				node.SetAttributeValue(GRAPHICID, graphicElement.GraphicID.ToString());
 				node.SetAttributeValue(GRAPHICANGLE, graphicElement.Angle);
-				node.SetAttributeValue(GRAPHICSIZE, graphicElement.Size);
-				node.SetAttributeValue(GRAPHICLOCATION, graphicElement.Position);
+				node.SetAttributeValue(GRAPHICSIZE, graphicElement.Size.ToString(CultureInfo.InvariantCulture));
+				node.SetAttributeValue(GRAPHICLOCATION, graphicElement.Position.ToString(CultureInfo.InvariantCulture));
 			}
 		}
 
@@ -484,7 +485,7 @@ namespace Calvirel.BrabeLor.DAL {
 			ref List<IMovieElement> graphics, bool getThumbnail) {
 			try {
 				IEnumerable<XElement> movies = from c in m_rootElement.Descendants(MOVIE)
-											   where String.Compare(GetValidStringValue(c, NAME), movieName) == 0
+											   where String.Compare(GetValidStringValue(c, NAME), movieName, true) == 0
 											   select c;
 				string movieXmlFile = String.Empty;
 				foreach (XElement movie in movies) {
@@ -742,12 +743,12 @@ namespace Calvirel.BrabeLor.DAL {
 												   select c;
 
 					string movieNewPath = Folders.GetMovieXmlFile(strRename);
+					File.Move(strfullpath, movieNewPath);
 					foreach (XElement movie in movies) {
 						movie.SetAttributeValue(FULLPATH, movieNewPath);
 						movie.SetAttributeValue(NAME, strRename);
 					}
 					m_rootElement.Save(m_libraryXmlFile);
-					File.Move(strfullpath, movieNewPath);
 
 					XElement xdoc = XElement.Load(movieNewPath);
 					IEnumerable<XElement> battleMovies = from c in xdoc.Descendants(MOVIE)

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
@@ -58,6 +59,11 @@ namespace Calvirel.BrabeLor.DAL
         protected XElement m_clipelement;
         protected string m_collectionElementName;
         protected string m_libraryXmlFile;
+
+        /// <summary>
+        /// The file m_clipelement is loaded from and saved to, where it may differ from m_libraryXmlFile, the file of m_rootElement.
+        /// </summary>
+        protected string m_clipelementXmlFile;
         
         protected string m_presentVersionKey = string.Empty;
         protected string PresentVersionKey
@@ -269,7 +275,7 @@ namespace Calvirel.BrabeLor.DAL
             }
 
             double d = 0;
-            if (!double.TryParse(attr.Value, out d))
+            if (!double.TryParse(attr.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out d))
             {
                 throw new FormatException(string.Format("LibraryXML: Getting double value. Failed to convert {0} {1} to double", attributeName, attr.Value));
             }
@@ -291,7 +297,7 @@ namespace Calvirel.BrabeLor.DAL
 	        }
 
             double d = 0;
-            if (!double.TryParse(attr.Value, out d))
+            if (!double.TryParse(attr.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out d))
             {
                 return 0;
             }
@@ -536,7 +542,7 @@ namespace Calvirel.BrabeLor.DAL
                 area_node.SetAttributeValue(TEXTBOUNDY, area.TextBoundY);
                 area_node.SetAttributeValue(TYPE, area.Type.ToString());
 
-                area_node.SetAttributeValue(MAXWIDTH, area.TextMaxWidth.ToString());
+                area_node.SetAttributeValue(MAXWIDTH, area.TextMaxWidth.ToString(CultureInfo.InvariantCulture));
 
                 element.Add(area_node);
             }

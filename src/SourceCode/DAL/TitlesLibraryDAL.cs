@@ -48,7 +48,7 @@ namespace Calvirel.BrabeLor.DAL
             {
                 m_rootElement = XElement.Load(m_libraryXmlFile);
                 XAttribute version = m_rootElement.Attribute(VERSION);
-                if ((version != null) && (IsUpdateNeeded(version.ToString())))
+                if ((version != null) && (IsUpdateNeeded(version.Value)))
                 {
                     Trace.Warning("the version of clip library Xml file  {0}  is incorrect.", (string)version);
                     m_rootElement = CreateXMLDoc();
@@ -121,8 +121,8 @@ namespace Calvirel.BrabeLor.DAL
             bool bRes = false;
             try
             {
-                TimeSpan timeCode = TimeSpan.Zero;
-                string sThumbNailPath = string.Empty;
+                TimeSpan timeCode = duration;
+                string sThumbNailPath = SelfDefineConvert.ConvertBitmapSourceToString(thumbNail);
                 XElement clipElem = new XElement(CLIP,
                         new XAttribute(UNIQUEID, guid.ToString()),
                         new XAttribute(NAME, name),
@@ -226,7 +226,7 @@ namespace Calvirel.BrabeLor.DAL
         public Boolean AddTitleItemToRootElement(ILibraryItem item)
         {
             Boolean renameResult = false;
-            m_libraryXmlFile = Folders.GetClipLibraryXMLFile();
+            m_clipelementXmlFile = Folders.GetClipLibraryXMLFile();
             string element_name = TITLE;
             if (item == null)
             {
@@ -236,10 +236,10 @@ namespace Calvirel.BrabeLor.DAL
             {
                 try
                 {
-                    m_libraryXmlFile = Folders.GetClipLibraryXMLFile();
-                    m_clipelement = XElement.Load(m_libraryXmlFile);
+                    m_clipelementXmlFile = Folders.GetClipLibraryXMLFile();
+                    m_clipelement = File.Exists(m_clipelementXmlFile) ? XElement.Load(m_clipelementXmlFile) : CreateXMLDoc();
                     XAttribute version = m_clipelement.Attribute(VERSION);
-                    if ((version != null) && (IsUpdateNeeded(version.ToString())))
+                    if ((version != null) && (IsUpdateNeeded(version.Value)))
                     {
                         Trace.Warning("the version of clip library Xml file  {0}  is incorrect.", (string)version);
                         m_clipelement = CreateXMLDoc();
@@ -247,8 +247,8 @@ namespace Calvirel.BrabeLor.DAL
                 }
                 catch (Exception exp)
                 {
-                    m_clipelement = CreateXMLDoc();
                     Trace.Error("TilteLibraryDAL : failed to laod the xml file At AddTitleItemToRootElement", exp);
+                    return renameResult;
                 }
             }
 
@@ -275,7 +275,7 @@ namespace Calvirel.BrabeLor.DAL
                 newClip.Add(newItem);
 
                 m_clipelement.AddFirst(newClip);
-                m_clipelement.Save(m_libraryXmlFile);
+                m_clipelement.Save(m_clipelementXmlFile);
                 renameResult = true;
             }
             catch (Exception ex)
@@ -289,9 +289,11 @@ namespace Calvirel.BrabeLor.DAL
         public string SaveClipLibraryItemThumbNail(BitmapSource itemThumbNailSource, string itemName)
         {
             string txtThumbnailPath;
-            System.Drawing.Image img = SelfDefineConvert.ConvertBitmapSourceToImage(itemThumbNailSource);
-            txtThumbnailPath = Folders.CreatClipLibraryThumbNailPath(itemName);
-            img.Save(txtThumbnailPath);
+            using (System.Drawing.Image img = SelfDefineConvert.ConvertBitmapSourceToImage(itemThumbNailSource))
+            {
+                txtThumbnailPath = Folders.CreatClipLibraryThumbNailPath(itemName);
+                img.Save(txtThumbnailPath);
+            }
             return txtThumbnailPath;
         }
 

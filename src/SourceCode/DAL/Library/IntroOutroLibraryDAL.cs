@@ -58,11 +58,12 @@ namespace Calvirel.BrabeLor.DAL
            try
            {
                m_libraryXmlFile = Folders.GetClipLibraryXMLFile();
-               m_clipelement = XElement.Load(m_libraryXmlFile);
+               m_clipelement = System.IO.File.Exists(m_libraryXmlFile) ? XElement.Load(m_libraryXmlFile) : CreateXMLDoc();
            }
-           catch (Exception )
+           catch (Exception ex)
            {
-               m_clipelement = CreateXMLDoc();
+               // left unloaded: the next add loads the file again, and does not save over it while it fails.
+               Trace.Warning("IntroOutro Library DAL: Error loading library xml file.", ex);
            }
        }
 
@@ -126,9 +127,9 @@ namespace Calvirel.BrabeLor.DAL
                try
                {
                    m_libraryXmlFile = Folders.GetClipLibraryXMLFile();
-                   m_clipelement = XElement.Load(m_libraryXmlFile);
-                   XAttribute attr = m_rootElement.Attribute(VERSION);
-                   if (attr != null && IsUpdateNeeded(attr.ToString()))
+                   m_clipelement = System.IO.File.Exists(m_libraryXmlFile) ? XElement.Load(m_libraryXmlFile) : CreateXMLDoc();
+                   XAttribute attr = m_clipelement.Attribute(VERSION);
+                   if (attr != null && IsUpdateNeeded(attr.Value))
                    {
                        Trace.Warning("the version of clip library Xml file  {0}  is incorrect.", (string)attr);
                        m_clipelement = CreateXMLDoc();
@@ -136,8 +137,8 @@ namespace Calvirel.BrabeLor.DAL
                }
                catch (Exception ex)
                {
-                   m_clipelement = CreateXMLDoc();
                    Trace.Error("IntroOutroLibraryDal: failed to load xml file At AddIntroOutroToRootElement", ex);
+                   return success;
                }
             }
          
@@ -182,8 +183,10 @@ namespace Calvirel.BrabeLor.DAL
        /// </summary>
        public string SaveClipLibraryItemThumbNail(BitmapSource itemThumbNailSource, string itemName)
        {
-           System.Drawing.Image ItemThumbNailImage = SelfDefineConvert.ConvertBitmapSourceToImage(itemThumbNailSource);
-           ItemThumbNailImage.Save(Folders.CreatClipLibraryThumbNailPath(itemName));
+           using (System.Drawing.Image ItemThumbNailImage = SelfDefineConvert.ConvertBitmapSourceToImage(itemThumbNailSource))
+           {
+               ItemThumbNailImage.Save(Folders.CreatClipLibraryThumbNailPath(itemName));
+           }
            return Folders.CreatClipLibraryThumbNailPath(itemName);
        }
    }

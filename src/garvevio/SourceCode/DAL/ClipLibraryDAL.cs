@@ -52,8 +52,10 @@ namespace Calvirel.BrabeLor.DAL
         /// <returns> Get the path of clip thumb nail </returns>
         public string SaveClipLibraryItemThumbNail(BitmapSource itemThumbNailSource , string itemName)
         {
-            System.Drawing.Image image = SelfDefineConvert.ConvertBitmapSourceToImage(itemThumbNailSource);
-            image.Save(Folders.CreatClipLibraryThumbNailPath(itemName));
+            using (System.Drawing.Image image = SelfDefineConvert.ConvertBitmapSourceToImage(itemThumbNailSource))
+            {
+                image.Save(Folders.CreatClipLibraryThumbNailPath(itemName));
+            }
 
             return Folders.CreatClipLibraryThumbNailPath(itemName);
         }
@@ -133,7 +135,7 @@ namespace Calvirel.BrabeLor.DAL
      
         public bool GetLibraryItemParameters(string guid, ref ClipParameters param)
         {
-            var fd = from c in m_rootElement.Descendants(CLIP)
+            var fd = from c in m_rootElement.Descendants(ITEM)
                      where string.Compare(GetValidStringValue(c, UNIQUEID), guid, true) == 0
                      select c;
 
@@ -507,9 +509,9 @@ namespace Calvirel.BrabeLor.DAL
 
             try
             {
-                var c = from item in m_rootElement.Descendants(CLIP)
+                var c = from item in m_rootElement.Descendants(ITEM)
                         where string.Compare(GetValidStringValue(item, UNIQUEID), guid, true) == 0
-                        select item;
+                        select item.Parent;
 
                 foreach (XElement clipItem in c)
                 {
@@ -566,7 +568,7 @@ namespace Calvirel.BrabeLor.DAL
                 if(m_rootElement==null)
                     return;
 
-                var c = from item in m_rootElement.Descendants(CLIP)
+                var c = from item in m_rootElement.Descendants(ITEM)
                         where string.Compare(GetValidStringValue(item, UNIQUEID), guid, true) == 0
                         select item;
                 foreach (XElement clipItem in c)
@@ -615,10 +617,10 @@ namespace Calvirel.BrabeLor.DAL
                 try
                 {
                     m_libraryXmlFile = Folders.GetClipLibraryXMLFile();
-                    m_clipelement = XElement.Load(m_libraryXmlFile);
+                    m_clipelement = File.Exists(m_libraryXmlFile) ? XElement.Load(m_libraryXmlFile) : CreateXMLDoc();
 
-                    var versionAttr = m_rootElement.Attribute(VERSION);
-                    if (versionAttr != null && IsUpdateNeeded(versionAttr.ToString()))
+                    var versionAttr = m_clipelement.Attribute(VERSION);
+                    if (versionAttr != null && IsUpdateNeeded(versionAttr.Value))
                     {
                         Trace.Warning("the version of clip library Xml file  {0}  is incorrect.", (string)versionAttr);
                         m_clipelement = CreateXMLDoc();
@@ -627,8 +629,9 @@ namespace Calvirel.BrabeLor.DAL
                 catch (Exception ex)
                 {
                     Trace.Error("ClipLibraryDAL : Load xml file failed At Rename ClipItem ",ex);
-                    m_clipelement = CreateXMLDoc();
+                    return renamebool;
                 }
+                m_rootElement = m_clipelement;
             }
             #endregion
             try
@@ -644,11 +647,11 @@ namespace Calvirel.BrabeLor.DAL
                     {
                         // modify the name attribute value of item element to newName.
                         titemelement.SetAttributeValue(NAME, newName);
+                        renamebool = true;
                         break;
                     }
                 }
                 m_clipelement.Save(m_libraryXmlFile);
-                renamebool = true;
             }
             catch (Exception ex)
             {
@@ -675,10 +678,10 @@ namespace Calvirel.BrabeLor.DAL
                 try
                 {
                     m_libraryXmlFile = Folders.GetClipLibraryXMLFile();
-                    m_clipelement = XElement.Load(m_libraryXmlFile);
+                    m_clipelement = File.Exists(m_libraryXmlFile) ? XElement.Load(m_libraryXmlFile) : CreateXMLDoc();
 
-                    var versionAttr = m_rootElement.Attribute(VERSION);
-                    if (versionAttr != null && IsUpdateNeeded(versionAttr.ToString()))
+                    var versionAttr = m_clipelement.Attribute(VERSION);
+                    if (versionAttr != null && IsUpdateNeeded(versionAttr.Value))
                     {
                         Trace.Warning("the version of clip library Xml file  {0}  is incorrect.", (string)versionAttr);
                         m_clipelement = CreateXMLDoc();
@@ -687,8 +690,9 @@ namespace Calvirel.BrabeLor.DAL
                 catch (Exception ex)
                 {
                     Trace.Error("ClipLibraryDAL : Load xml file failed At AddClipItemToxmlRootElement", ex);
-                    m_clipelement = CreateXMLDoc();
+                    return addBool;
                 }
+                m_rootElement = m_clipelement;
             }
             try
             {
@@ -741,10 +745,10 @@ namespace Calvirel.BrabeLor.DAL
                 try
                 {
                     m_libraryXmlFile = Folders.GetClipLibraryXMLFile();
-                    m_clipelement = XElement.Load(m_libraryXmlFile);
+                    m_clipelement = File.Exists(m_libraryXmlFile) ? XElement.Load(m_libraryXmlFile) : CreateXMLDoc();
 
-                    var versionAttr = m_rootElement.Attribute(VERSION);
-                    if (versionAttr != null && IsUpdateNeeded(versionAttr.ToString()))
+                    var versionAttr = m_clipelement.Attribute(VERSION);
+                    if (versionAttr != null && IsUpdateNeeded(versionAttr.Value))
                     {
                         Trace.Warning("the version of clip library Xml file  {0}  is incorrect.", (string)versionAttr);
                         m_clipelement = CreateXMLDoc();
@@ -752,9 +756,10 @@ namespace Calvirel.BrabeLor.DAL
                 }
                 catch (Exception ex)
                 {
-                    m_clipelement = CreateXMLDoc();
                     Trace.Error("ClipLibraryDAL : Load xml file failed At Switch ClipItemToxmlRootElement",ex);
+                    return switchbool;
                 }
+                m_rootElement = m_clipelement;
             }
 
             try
@@ -814,13 +819,14 @@ namespace Calvirel.BrabeLor.DAL
                 try
                 {
                     m_libraryXmlFile = Folders.GetClipLibraryXMLFile();
-                    m_clipelement = XElement.Load(m_libraryXmlFile);
+                    m_clipelement = File.Exists(m_libraryXmlFile) ? XElement.Load(m_libraryXmlFile) : CreateXMLDoc();
                 }
                 catch (Exception ex)
                 {
-                    m_clipelement = CreateXMLDoc();
                     Trace.Error("ClipLibraryDAL : Load xml file failed At Remove ClipItemToxmlRootElement", ex);
+                    return bremoveok;
                 }
+                m_rootElement = m_clipelement;
             }
 
             try
