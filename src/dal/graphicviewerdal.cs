@@ -23,6 +23,7 @@ namespace Calvirel.BrabeLor.DAL
         private const string SIZE = "size";
         private static GraphicLibraryDAL m_dal;
         private Dictionary<Guid, BitmapSource> m_thumbnailMap = new Dictionary<Guid, BitmapSource>();
+        private bool m_thumbnailsLoaded;
         #endregion
 
         #region Get instance
@@ -44,8 +45,10 @@ namespace Calvirel.BrabeLor.DAL
         #endregion
         public string SaveGraphicLibraryItemThumbnail(BitmapSource bitmapSource, string itemName)
         {
-            System.Drawing.Image image = SelfDefineConvert.ConvertBitmapSourceToImage(bitmapSource);
-            image.Save(Folders.CreatGraphicLibraryThumbNailPath(itemName));
+            using (System.Drawing.Image image = SelfDefineConvert.ConvertBitmapSourceToImage(bitmapSource))
+            {
+                image.Save(Folders.CreatGraphicLibraryThumbNailPath(itemName));
+            }
             return Folders.CreatGraphicLibraryThumbNailPath(itemName);
         }
 
@@ -54,6 +57,8 @@ namespace Calvirel.BrabeLor.DAL
         public void ReLoadDefaultGraphicLibrary()
         {
             m_libraryXmlFile = Folders.GetGraphicLibraryXMLFile();
+            // the document library is loaded again by the next add, switch or rename.
+            m_clipelement = null;
 
             if (!File.Exists(m_libraryXmlFile))
             {
@@ -64,12 +69,13 @@ namespace Calvirel.BrabeLor.DAL
 
             try
             {
+                XElement rootElement = XElement.Load(m_libraryXmlFile);
                 m_rootElement.RemoveAll();
-                m_rootElement = XElement.Load(m_libraryXmlFile);
+                m_rootElement = rootElement;
                 var attVersion = m_rootElement.Attribute(VERSION);
                 if (null != attVersion)
                 {
-                    if (IsUpdateNeeded(attVersion.ToString()))
+                    if (IsUpdateNeeded(attVersion.Value))
                     {
                         Trace.Warning("the version of clip library Xml file  {0}  is incorrect.", (string)attVersion);
                         m_rootElement = CreateXMLDoc();
@@ -355,7 +361,7 @@ namespace Calvirel.BrabeLor.DAL
         {
             get
             {
-                if (m_thumbnailMap.Count > 0)
+                if (m_thumbnailsLoaded)
                 {
                     return m_thumbnailMap;
                 }
@@ -378,6 +384,7 @@ namespace Calvirel.BrabeLor.DAL
                             { m_thumbnailMap.Add(uniqueID, thumbNail); }
                         }
                     }
+                    m_thumbnailsLoaded = true;
                 }
                 catch (Exception ex)
                 {
@@ -399,12 +406,12 @@ namespace Calvirel.BrabeLor.DAL
             {
                 try
                 {
-                    m_libraryXmlFile = Folders.GetGraphicLibraryXMLfileAtDocument();
-                    m_clipelement = XElement.Load(m_libraryXmlFile);
-                    var attVersion = m_rootElement.Attribute(VERSION);
+                    m_clipelementXmlFile = Folders.GetGraphicLibraryXMLfileAtDocument();
+                    m_clipelement = File.Exists(m_clipelementXmlFile) ? XElement.Load(m_clipelementXmlFile) : CreateXMLDoc();
+                    var attVersion = m_clipelement.Attribute(VERSION);
                     if (null != attVersion)
                     {
-                        if (IsUpdateNeeded(attVersion.ToString()))
+                        if (IsUpdateNeeded(attVersion.Value))
                         {
                             Trace.Warning("the version of graphic library Xml file  {0}  is incorrect.", (string)attVersion);
                             m_clipelement = CreateXMLDoc();
@@ -413,8 +420,12 @@ namespace Calvirel.BrabeLor.DAL
                 }
                 catch (System.Exception ex)
                 {
-                    m_clipelement = CreateXMLDoc();
                     Trace.Error("GraphicLibraryDAL : Load xml file failed At AddGraphicItemToRootElement", ex);
+                    return result;
+                }
+                if (m_libraryXmlFile == m_clipelementXmlFile)
+                {
+                    m_rootElement = m_clipelement;
                 }
             }
 
@@ -441,7 +452,7 @@ namespace Calvirel.BrabeLor.DAL
                 }
 
                 m_clipelement.Add(xelement as XObject);
-                m_clipelement.Save(m_libraryXmlFile);
+                m_clipelement.Save(m_clipelementXmlFile);
                 result = true;
             }
             catch (System.Exception ex)
@@ -462,12 +473,12 @@ namespace Calvirel.BrabeLor.DAL
             {
                 try
                 {
-                    m_libraryXmlFile = Folders.GetGraphicLibraryXMLfileAtDocument();
-                    m_clipelement = XElement.Load(m_libraryXmlFile);
-                    var attVersion = m_rootElement.Attribute(VERSION);
+                    m_clipelementXmlFile = Folders.GetGraphicLibraryXMLfileAtDocument();
+                    m_clipelement = File.Exists(m_clipelementXmlFile) ? XElement.Load(m_clipelementXmlFile) : CreateXMLDoc();
+                    var attVersion = m_clipelement.Attribute(VERSION);
                     if (null != attVersion)
                     {
-                        if (IsUpdateNeeded(attVersion.ToString()))
+                        if (IsUpdateNeeded(attVersion.Value))
                         {
                             Trace.Warning("the version of graphic library Xml file  {0}  is incorrect.", (string)attVersion);
                             m_clipelement = CreateXMLDoc();
@@ -476,8 +487,12 @@ namespace Calvirel.BrabeLor.DAL
                 }
                 catch (System.Exception ex)
                 {
-                    m_clipelement = CreateXMLDoc();
                     Trace.Error("GraphicLibraryDAL : Load xml file failed At SwitchGraphicItemToRootElement ", ex);
+                    return result;
+                }
+                if (m_libraryXmlFile == m_clipelementXmlFile)
+                {
+                    m_rootElement = m_clipelement;
                 }
             }
 
@@ -498,7 +513,7 @@ namespace Calvirel.BrabeLor.DAL
 
                 xelementTarget.AddBeforeSelf(xelementSource);
                 xelementSource.Remove();
-                m_clipelement.Save(m_libraryXmlFile);
+                m_clipelement.Save(m_clipelementXmlFile);
                 result = true;
             }
             catch (System.Exception ex)
@@ -522,12 +537,12 @@ namespace Calvirel.BrabeLor.DAL
             {
                 try
                 {
-                    m_libraryXmlFile = Folders.GetGraphicLibraryXMLfileAtDocument();
-                    m_clipelement = XElement.Load(m_libraryXmlFile);
-                    var attVersion = m_rootElement.Attribute(VERSION);
+                    m_clipelementXmlFile = Folders.GetGraphicLibraryXMLfileAtDocument();
+                    m_clipelement = File.Exists(m_clipelementXmlFile) ? XElement.Load(m_clipelementXmlFile) : CreateXMLDoc();
+                    var attVersion = m_clipelement.Attribute(VERSION);
                     if (null != attVersion)
                     {
-                        if (IsUpdateNeeded(attVersion.ToString()))
+                        if (IsUpdateNeeded(attVersion.Value))
                         {
                             Trace.Warning("the version of graphic library Xml file  {0}  is incorrect.", (string)attVersion);
                             m_clipelement = CreateXMLDoc();
@@ -537,7 +552,11 @@ namespace Calvirel.BrabeLor.DAL
                 catch (System.Exception ex)
                 {
                     Trace.Error("GraphicLibraryDAL : Load xml file failed as Rename GraphicItem ", ex);
-                    m_clipelement = CreateXMLDoc();
+                    return result;
+                }
+                if (m_libraryXmlFile == m_clipelementXmlFile)
+                {
+                    m_rootElement = m_clipelement;
                 }
             }
 
@@ -550,11 +569,11 @@ namespace Calvirel.BrabeLor.DAL
                     if (currentElement.Attribute(UNIQUEID).Value.ToString() == guid && currentElement.Attribute(NAME).Value == name)
                     {
                         currentElement.SetAttributeValue(NAME, newName);
+                        result = true;
                         break;
                     }
                 }
-                m_clipelement.Save(m_libraryXmlFile);
-                result = true;
+                m_clipelement.Save(m_clipelementXmlFile);
             }
             catch (System.Exception ex)
             {

@@ -47,7 +47,7 @@ namespace Calvirel.BrabeLor.DAL
             {
                 m_rootElement = XElement.Load(m_libraryXmlFile);
                 XAttribute version = m_rootElement.Attribute(VERSION);
-                if ((version != null) && (IsUpdateNeeded(version.ToString())))
+                if ((version != null) && (IsUpdateNeeded(version.Value)))
                 {
                     Trace.Warning("the version of clip library Xml file  {0}  is incorrect.", (string)version);
                     m_rootElement = CreateXMLDoc();
@@ -186,9 +186,9 @@ namespace Calvirel.BrabeLor.DAL
                 try
                 {
                     m_libraryXmlFile = Folders.GetMusicLibraryXMLFileAtDocument();
-                    m_clipelement = XElement.Load(m_libraryXmlFile);
+                    m_clipelement = File.Exists(m_libraryXmlFile) ? XElement.Load(m_libraryXmlFile) : CreateXMLDoc();
                     XAttribute version = m_clipelement.Attribute(VERSION);
-                    if ((version != null) && (IsUpdateNeeded(version.ToString())))
+                    if ((version != null) && (IsUpdateNeeded(version.Value)))
                     {
                         Trace.Warning("the version of music library Xml file  {0}  is incorrect.", (string)version);
                         m_clipelement = CreateXMLDoc();
@@ -197,8 +197,9 @@ namespace Calvirel.BrabeLor.DAL
                 catch (Exception ex)
                 {
                     Trace.Error("GraphicLibraryDAL : Load xml file failed as Rename GraphicItem ", ex);
-                    m_clipelement = CreateXMLDoc();
+                    return renameResult;
                 }
+                m_rootElement = m_clipelement;
 
             }
             try
@@ -211,12 +212,12 @@ namespace Calvirel.BrabeLor.DAL
                     if (clipElem.Attribute(UNIQUEID).Value.ToString() == guid && clipElem.Attribute(NAME).Value == name)
                     {
                         clipElem.SetAttributeValue(NAME, newName);
+                        renameResult = true;
                         break;
                     }
                 }
 
                 m_clipelement.Save(m_libraryXmlFile);
-                renameResult = true;
             }
             catch (Exception ex)
             {
@@ -253,9 +254,9 @@ namespace Calvirel.BrabeLor.DAL
                 try
                 {
                     m_libraryXmlFile = Folders.GetMusicLibraryXMLFileAtDocument();
-                    m_clipelement = XElement.Load(m_libraryXmlFile);
+                    m_clipelement = File.Exists(m_libraryXmlFile) ? XElement.Load(m_libraryXmlFile) : CreateXMLDoc();
                     XAttribute version = m_clipelement.Attribute(VERSION);
-                    if ((version != null) && (IsUpdateNeeded(version.ToString())))
+                    if ((version != null) && (IsUpdateNeeded(version.Value)))
                     {
                         Trace.Warning("the version of music library Xml file  {0}  is incorrect.", (string)version);
                         m_clipelement = CreateXMLDoc();
@@ -264,8 +265,9 @@ namespace Calvirel.BrabeLor.DAL
                 catch (Exception ex)
                 {
                     Trace.Error("MusiclibraryDAL : Load xml file failed At AddMusicItemToRootElement ", ex);
-                    m_clipelement = CreateXMLDoc();
+                    return renameResult;
                 }
+                m_rootElement = m_clipelement;
             }
 
             try
@@ -302,13 +304,14 @@ namespace Calvirel.BrabeLor.DAL
                 try
                 {
                     m_libraryXmlFile = Folders.GetMusicLibraryXMLFileAtDocument();
-                    m_clipelement = XElement.Load(m_libraryXmlFile);
+                    m_clipelement = File.Exists(m_libraryXmlFile) ? XElement.Load(m_libraryXmlFile) : CreateXMLDoc();
                 }
                 catch (Exception ex)
                 {
                     Trace.Error("ClipLibraryDAL : Load xml file failed At RemoveMusicItemToRootElement", ex);
-                    m_clipelement = CreateXMLDoc();
+                    return renameResult;
                 }
+                m_rootElement = m_clipelement;
 
             }
             try
@@ -349,9 +352,9 @@ namespace Calvirel.BrabeLor.DAL
                 try
                 {
                     m_libraryXmlFile = Folders.GetMusicLibraryXMLFileAtDocument();
-                    m_clipelement = XElement.Load(m_libraryXmlFile);
+                    m_clipelement = File.Exists(m_libraryXmlFile) ? XElement.Load(m_libraryXmlFile) : CreateXMLDoc();
                     XAttribute version = m_clipelement.Attribute(VERSION);
-                    if ((version != null) && (IsUpdateNeeded(version.ToString())))
+                    if ((version != null) && (IsUpdateNeeded(version.Value)))
                     {
                         Trace.Warning("the version of music library Xml file  {0}  is incorrect.", (string)version);
                         m_clipelement = CreateXMLDoc();
@@ -359,9 +362,10 @@ namespace Calvirel.BrabeLor.DAL
                 }
                 catch (Exception ex)
                 {
-                    m_clipelement = CreateXMLDoc();
                     Trace.Error("ClipLibraryDAL : Load xml file failed At SwitchMusicItemToRootElement", ex);
+                    return renameResult;
                 }
+                m_rootElement = m_clipelement;
 
             }
             try

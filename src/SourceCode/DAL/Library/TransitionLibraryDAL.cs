@@ -17,6 +17,7 @@ namespace Calvirel.BrabeLor.DAL
 
         private static TransitionLibraryDAL m_dal;
         private Dictionary<Guid, BitmapSource> m_thumbnailMap;
+        private bool m_thumbnailsLoaded;
 
         /// <summary>
         /// Build the transition library dal object
@@ -36,8 +37,10 @@ namespace Calvirel.BrabeLor.DAL
         /// <returns>path of the saved thumbnail</returns>
         public string SaveTransitionLibraryItemThumbnail(BitmapSource itemThumbNailSource, string itemName)
         {
-            System.Drawing.Image titleImage = SelfDefineConvert.ConvertBitmapSourceToImage(itemThumbNailSource);
-            titleImage.Save(Folders.CreatTransitionLibraryThumbNailPath(itemName));
+            using (System.Drawing.Image titleImage = SelfDefineConvert.ConvertBitmapSourceToImage(itemThumbNailSource))
+            {
+                titleImage.Save(Folders.CreatTransitionLibraryThumbNailPath(itemName));
+            }
 
             return Folders.CreatTransitionLibraryThumbNailPath(itemName);
         }
@@ -75,6 +78,8 @@ namespace Calvirel.BrabeLor.DAL
         public void  ReloadTransitionXmlfile()
         {
             m_libraryXmlFile = Folders.GetTransitionLibraryXMLFile();
+            // the document library is loaded again by the next add, move or rename.
+            m_clipelement = null;
             if (!File.Exists(m_libraryXmlFile))
             {
                Trace.Warning("Transision Library DAL: Initialized. Unable to find the library file. {0}", m_libraryXmlFile);
@@ -84,10 +89,11 @@ namespace Calvirel.BrabeLor.DAL
 
             try
             {
+               XElement rootElement = XElement.Load(m_libraryXmlFile);
                m_rootElement.RemoveAll();
-               m_rootElement = XElement.Load(m_libraryXmlFile);
+               m_rootElement = rootElement;
                XAttribute attr = m_rootElement.Attribute(VERSION);
-               if (attr != null && IsUpdateNeeded(attr.ToString()))
+               if (attr != null && IsUpdateNeeded(attr.Value))
                {
                   Trace.Warning("the version of clip library Xml file  {0}  is incorrect.", (string)attr);
                   m_rootElement = CreateXMLDoc();
@@ -121,7 +127,7 @@ namespace Calvirel.BrabeLor.DAL
             {
                 m_rootElement = XElement.Load(m_libraryXmlFile);
                 XAttribute attr = m_rootElement.Attribute(VERSION);
-                if (attr != null && IsUpdateNeeded(attr.ToString()))
+                if (attr != null && IsUpdateNeeded(attr.Value))
                 {
                     Trace.Warning("the version of clip library Xml file  {0}  is incorrect.", (string)attr);
                     m_rootElement = CreateXMLDoc();
@@ -307,7 +313,7 @@ namespace Calvirel.BrabeLor.DAL
         {
            get
            {
-              if (m_thumbnailMap.Count > 0)
+              if (m_thumbnailsLoaded)
               {
                  return m_thumbnailMap;
               }
@@ -336,6 +342,7 @@ namespace Calvirel.BrabeLor.DAL
                         }
                     }
                  }
+                 m_thumbnailsLoaded = true;
               }
               catch (Exception ex)
               {
@@ -364,10 +371,10 @@ namespace Calvirel.BrabeLor.DAL
             {
                try
                {
-                  m_libraryXmlFile = Folders.GetTransitionLibraryXMLFileAtDocument();
-                  m_clipelement = XElement.Load(m_libraryXmlFile);
+                  m_clipelementXmlFile = Folders.GetTransitionLibraryXMLFileAtDocument();
+                  m_clipelement = File.Exists(m_clipelementXmlFile) ? XElement.Load(m_clipelementXmlFile) : CreateXMLDoc();
                   XAttribute attr = m_clipelement.Attribute(VERSION);
-                  if (attr != null && IsUpdateNeeded(attr.ToString()))
+                  if (attr != null && IsUpdateNeeded(attr.Value))
                   {
                      Trace.Warning("the version of transition library Xml file  {0}  is incorrect.", (string)attr);
                      m_clipelement = CreateXMLDoc();
@@ -376,7 +383,11 @@ namespace Calvirel.BrabeLor.DAL
                catch(Exception ex)
                {
                   Trace.Error("Transition Library DAL: Load xml file failed At AddTransitionItemToRootElement.", ex);
-                  m_clipelement = CreateXMLDoc();
+                  return success;
+               }
+               if (m_libraryXmlFile == m_clipelementXmlFile)
+               {
+                  m_rootElement = m_clipelement;
                }
             }
             
@@ -396,7 +407,7 @@ namespace Calvirel.BrabeLor.DAL
 
                 m_clipelement.Add(element);
 
-                m_clipelement.Save(m_libraryXmlFile);
+                m_clipelement.Save(m_clipelementXmlFile);
                 success = true;
             }
             catch(Exception ex)
@@ -424,10 +435,10 @@ namespace Calvirel.BrabeLor.DAL
             {
                 try
                 {
-                    m_libraryXmlFile = Folders.GetTransitionLibraryXMLFileAtDocument();
-                    m_clipelement = XElement.Load(m_libraryXmlFile);
+                    m_clipelementXmlFile = Folders.GetTransitionLibraryXMLFileAtDocument();
+                    m_clipelement = File.Exists(m_clipelementXmlFile) ? XElement.Load(m_clipelementXmlFile) : CreateXMLDoc();
                     XAttribute attr = m_clipelement.Attribute(VERSION);
-                    if (attr != null && IsUpdateNeeded(attr.ToString()))
+                    if (attr != null && IsUpdateNeeded(attr.Value))
                     {
                         Trace.Warning("the version of transition library Xml file  {0}  is incorrect.", (string)attr);
                         m_clipelement = CreateXMLDoc();
@@ -436,7 +447,11 @@ namespace Calvirel.BrabeLor.DAL
                 catch (Exception ex)
                 {
                     Trace.Error("Transition Library DAL: Load xml file failed At SwitchTransitionItemToRootElement ", ex);
-                    m_clipelement = CreateXMLDoc();
+                    return success;
+                }
+                if (m_libraryXmlFile == m_clipelementXmlFile)
+                {
+                    m_rootElement = m_clipelement;
                 }
             }
 
@@ -466,7 +481,7 @@ namespace Calvirel.BrabeLor.DAL
                 targetElement.AddBeforeSelf(sourceElement);
                 sourceElement.Remove();
 
-                m_clipelement.Save(m_libraryXmlFile);
+                m_clipelement.Save(m_clipelementXmlFile);
                 success = true;
             }
             catch (Exception ex)
@@ -497,10 +512,10 @@ namespace Calvirel.BrabeLor.DAL
             {
                 try
                 {
-                    m_libraryXmlFile = Folders.GetTransitionLibraryXMLFileAtDocument();
-                    m_clipelement = XElement.Load(m_libraryXmlFile);
+                    m_clipelementXmlFile = Folders.GetTransitionLibraryXMLFileAtDocument();
+                    m_clipelement = File.Exists(m_clipelementXmlFile) ? XElement.Load(m_clipelementXmlFile) : CreateXMLDoc();
                     XAttribute attr = m_clipelement.Attribute(VERSION);
-                    if (attr != null && IsUpdateNeeded(attr.ToString()))
+                    if (attr != null && IsUpdateNeeded(attr.Value))
                     {
                         Trace.Warning("the version of transition library Xml file  {0}  is incorrect.", (string)attr);
                         m_clipelement = CreateXMLDoc();
@@ -509,7 +524,11 @@ namespace Calvirel.BrabeLor.DAL
                 catch (Exception ex)
                 {
                     Trace.Error("GraphicLibraryDAL : Load xml file failed At Rename ", ex);
-                    m_clipelement = CreateXMLDoc();
+                    return success;
+                }
+                if (m_libraryXmlFile == m_clipelementXmlFile)
+                {
+                    m_rootElement = m_clipelement;
                 }
             }
 
@@ -524,11 +543,11 @@ namespace Calvirel.BrabeLor.DAL
                     {
                         // Update the attributes of the element itself
                         ele.SetAttributeValue(NAME, newName);
+                        success = true;
                         break;
                     }
                 }
-                m_clipelement.Save(m_libraryXmlFile);
-                success = true;
+                m_clipelement.Save(m_clipelementXmlFile);
             }
             catch (Exception ex)
             {
