@@ -16,7 +16,7 @@ namespace Calvirel.BrabeLor.DAL
     /// </summary>
     public class LibraryXML
     {
-        /* xml entiies of library files */
+        /* xml entities of library files */
         protected const string ROOT = "root";
         protected const string VERSION = "version";
         protected const string FULLPATH = "fullpath";
@@ -435,7 +435,7 @@ namespace Calvirel.BrabeLor.DAL
         /// </summary>
         /// <param name="node">xml file node.</param>
         /// <param name="attributeName">library attribute key name.</param>
-        protected System.Windows.Media.SolidColorBrush GetValidColorBrushValue(XElement node, string attributeName)
+        protected SolidColorBrush GetValidColorBrushValue(XElement node, string attributeName)
         {
             XAttribute attr = node.Attribute(attributeName);
             if (attr == null || string.IsNullOrEmpty(attr.Value))
@@ -443,17 +443,17 @@ namespace Calvirel.BrabeLor.DAL
                 throw new FormatException(string.Format("LibraryXML: Getting color brush value. Invalid xml format, missing attribute {0}", attributeName));
             }
 
-            System.Windows.Media.Color color = Colors.Black;
+            Color color = Colors.Black;
             try
             {
-                color = (System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(attr.Value);
+                color = (Color)ColorConverter.ConvertFromString(attr.Value);
             }
             catch (FormatException)
             {
                 throw new FormatException(string.Format("LibraryXML: Getting color brush value. Failed to convert {0} {1} to color", attributeName, attr.Value));
             }
 
-            return new System.Windows.Media.SolidColorBrush(color);
+            return new SolidColorBrush(color);
         }
 
         /// <summary>
@@ -461,7 +461,7 @@ namespace Calvirel.BrabeLor.DAL
         /// </summary>
         /// <param name="node">xml file node.</param>
         /// <param name="attributeName">library attribute key name.</param>
-        protected System.Windows.Media.FontFamily GetValidFontFamilyValue(XElement node, string attributeName)
+        protected FontFamily GetValidFontFamilyValue(XElement node, string attributeName)
         {
             XAttribute attr = node.Attribute(attributeName);
             if (attr == null || string.IsNullOrEmpty(attr.Value))
@@ -469,7 +469,7 @@ namespace Calvirel.BrabeLor.DAL
                 throw new FormatException(string.Format("LibraryXML: Getting font famliy value. Invalid xml format, missing attribute {0}", attributeName));
             }
 
-            System.Windows.Media.FontFamily fontFamily = null;
+            FontFamily fontFamily = null;
             try
             {
                 fontFamily = new FontFamily(attr.Value);
@@ -494,7 +494,7 @@ namespace Calvirel.BrabeLor.DAL
             }
 
             TextArea area;
-            foreach (XElement area_node in areaNodes)
+            foreach (XElement areaNode in areaNodes)
             {
                 if (null == list)
                 {
@@ -503,19 +503,19 @@ namespace Calvirel.BrabeLor.DAL
 
                 area = new TextArea();
 
-                area.Angle = GetValidDoubleValue(area_node, ANGLE);
-                area.Color = GetValidColorBrushValue(area_node, COLOR);
-                area.Font = GetValidFontFamilyValue(area_node, FONTFAMILY);
-                area.FontSize = GetValidDoubleValue(area_node, FONTSIZE);
-                area.TextBody = GetValidStringValue(area_node, TEXTBODY);
-                area.TextBoundX = GetValidDoubleValue(area_node, TEXTBOUNDX);
-                area.TextBoundY = GetValidDoubleValue(area_node, TEXTBOUNDY);
-                area.TextBoundWidth = GetValidDoubleValue(area_node, TEXTBOUNDWIDTH);
-                area.TextBoundHeight = GetValidDoubleValue(area_node, TEXTBOUNDHEIGHT);
-                area.Type = ConvertStringToTextAreaType(GetValidStringValue(area_node, TYPE));
+                area.Angle = GetValidDoubleValue(areaNode, ANGLE);
+                area.Color = GetValidColorBrushValue(areaNode, COLOR);
+                area.Font = GetValidFontFamilyValue(areaNode, FONTFAMILY);
+                area.FontSize = GetValidDoubleValue(areaNode, FONTSIZE);
+                area.TextBody = GetValidStringValue(areaNode, TEXTBODY);
+                area.TextBoundX = GetValidDoubleValue(areaNode, TEXTBOUNDX);
+                area.TextBoundY = GetValidDoubleValue(areaNode, TEXTBOUNDY);
+                area.TextBoundWidth = GetValidDoubleValue(areaNode, TEXTBOUNDWIDTH);
+                area.TextBoundHeight = GetValidDoubleValue(areaNode, TEXTBOUNDHEIGHT);
+                area.Type = ConvertStringToTextAreaType(GetValidStringValue(areaNode, TYPE));
 
                 //maxwidth is optional.
-                area.TextMaxWidth = GetOptionalValidDoubleValue(area_node, MAXWIDTH);
+                area.TextMaxWidth = GetOptionalValidDoubleValue(areaNode, MAXWIDTH);
 
                 list.Add(area);
             }
@@ -525,26 +525,26 @@ namespace Calvirel.BrabeLor.DAL
 
         protected void SaveTextAreas(XElement element, List<TextArea> areas)
         {
-            XElement area_node;
+            XElement areaNode;
 
             foreach (TextArea area in areas)
             {
-                area_node = new XElement(TEXTAREA);
+                areaNode = new XElement(TEXTAREA);
 
-                area_node.SetAttributeValue(ANGLE, area.Angle);
-                area_node.SetAttributeValue(COLOR, area.Color.Color.ToString());
-                area_node.SetAttributeValue(FONTFAMILY, area.Font.Source);
-                area_node.SetAttributeValue(TEXTBODY, area.TextBody);
-                area_node.SetAttributeValue(FONTSIZE, area.FontSize);
-                area_node.SetAttributeValue(TEXTBOUNDHEIGHT, area.TextBoundHeight);
-                area_node.SetAttributeValue(TEXTBOUNDWIDTH, area.TextBoundWidth);
-                area_node.SetAttributeValue(TEXTBOUNDX, area.TextBoundX);
-                area_node.SetAttributeValue(TEXTBOUNDY, area.TextBoundY);
-                area_node.SetAttributeValue(TYPE, area.Type.ToString());
+                areaNode.SetAttributeValue(ANGLE, area.Angle);
+                areaNode.SetAttributeValue(COLOR, area.Color.Color.ToString());
+                areaNode.SetAttributeValue(FONTFAMILY, area.Font.Source);
+                areaNode.SetAttributeValue(TEXTBODY, area.TextBody);
+                areaNode.SetAttributeValue(FONTSIZE, area.FontSize);
+                areaNode.SetAttributeValue(TEXTBOUNDHEIGHT, area.TextBoundHeight);
+                areaNode.SetAttributeValue(TEXTBOUNDWIDTH, area.TextBoundWidth);
+                areaNode.SetAttributeValue(TEXTBOUNDX, area.TextBoundX);
+                areaNode.SetAttributeValue(TEXTBOUNDY, area.TextBoundY);
+                areaNode.SetAttributeValue(TYPE, area.Type.ToString());
 
-                area_node.SetAttributeValue(MAXWIDTH, area.TextMaxWidth.ToString(CultureInfo.InvariantCulture));
+                areaNode.SetAttributeValue(MAXWIDTH, area.TextMaxWidth.ToString(CultureInfo.InvariantCulture));
 
-                element.Add(area_node);
+                element.Add(areaNode);
             }
         }
 
@@ -590,7 +590,7 @@ namespace Calvirel.BrabeLor.DAL
             return type;
         }
 
-        protected int ConvertTextSupportTypeToInt(BrabeLor.Models.TextSupportType type)
+        protected int ConvertTextSupportTypeToInt(TextSupportType type)
         {
             int t = 0;
 
@@ -606,7 +606,7 @@ namespace Calvirel.BrabeLor.DAL
         /// <summary>
         /// Very specific to SourceType. This is to convert int to its type.
         /// </summary>
-        protected Calvirel.BrabeLor.Models.SourceType ConvertIntToSourceType(int v)
+        protected SourceType ConvertIntToSourceType(int v)
         {
             SourceType type = SourceType.Internal;
             try
