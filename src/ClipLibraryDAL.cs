@@ -21,11 +21,9 @@ namespace Calvirel.BrabeLor.DAL
             public DateTime LastModifiedTime;
         }
         private const string CLIP = "clip";
-        private const string TYPE = "type";
         private const string LASTMODIFIEDTIME = "lastmodifiedtime";
         private const string ISVIDEO = "isvideo";
         private const string DELETEFILEONREMOVE = "deletefileonremove";
-        private const string tTYPE = "title";
         private const string ITEM = "item";
         private const string TITLE = "title";
         private const string INTRO = "intro";
@@ -121,7 +119,7 @@ namespace Calvirel.BrabeLor.DAL
                     
                 var result = from m in rootElement.Descendants(CLIP)
                                 where string.Compare(m.Elements(ITEM).ElementAt(0).Attribute(UNIQUEID).Value, item.Attribute(UNIQUEID).Value, true) == 0
-                                && string.Compare(m.Attribute("type").Value, item.Attribute("type").Value, true) == 0
+                                && string.Compare(m.Attribute(TYPE).Value, item.Attribute(TYPE).Value, true) == 0
                                 select m;
 
                  foreach (var res in result)
@@ -496,10 +494,7 @@ namespace Calvirel.BrabeLor.DAL
 
         public bool AddItem(Guid guid, string name, string fullPath,BitmapSource thumbNail, TimeSpan duration, ClipParameters param)
         {
-            bool boolAdded = false;
-            boolAdded = true;
-
-            return boolAdded;
+            return true;
         }
 
         public bool RemoveClip(string guid)
@@ -641,12 +636,12 @@ namespace Calvirel.BrabeLor.DAL
 
                 foreach (XElement clipItem in c)
                 {
-                    XElement titemelement = clipItem.Element(ITEM);
+                    XElement itemElement = clipItem.Element(ITEM);
                    
-                    if (titemelement.Attribute(UNIQUEID).Value.ToString() == guid && titemelement.Attribute(NAME).Value == name)
+                    if (itemElement.Attribute(UNIQUEID).Value == guid && itemElement.Attribute(NAME).Value == name)
                     {
                         // modify the name attribute value of item element to newName.
-                        titemelement.SetAttributeValue(NAME, newName);
+                        itemElement.SetAttributeValue(NAME, newName);
                         renamebool = true;
                         break;
                     }
@@ -667,8 +662,8 @@ namespace Calvirel.BrabeLor.DAL
         public bool AddClipItemToXmlRootElement(ClipItem item)
         {
             bool addBool = false;
-            Guid tguid = item.UniqueID;
-            if (string.IsNullOrEmpty(tguid.ToString()))
+            Guid guid = item.UniqueID;
+            if (string.IsNullOrEmpty(guid.ToString()))
             {
                 return addBool;
             }
@@ -772,12 +767,12 @@ namespace Calvirel.BrabeLor.DAL
 
                 foreach (XElement clipItem in c)
                 {
-                    XElement titemelement = clipItem.Element(ITEM);
-                    if (titemelement.Attribute(UNIQUEID).Value.ToString() == strSourceUid)
+                    XElement itemElement = clipItem.Element(ITEM);
+                    if (itemElement.Attribute(UNIQUEID).Value == strSourceUid)
                     {
                         sourceElement = clipItem;
                     }
-                    else if (titemelement.Attribute(UNIQUEID).Value.ToString() == strTargetUid)
+                    else if (itemElement.Attribute(UNIQUEID).Value == strTargetUid)
                     {
                         targetElement = clipItem;
                     }
@@ -839,11 +834,11 @@ namespace Calvirel.BrabeLor.DAL
 
                 foreach (XElement clipItem in c)
                 {
-                    XElement titemelement = clipItem.Element(ITEM);
-                    if (titemelement.Attribute(UNIQUEID).Value.ToString() == strUid)
+                    XElement itemElement = clipItem.Element(ITEM);
+                    if (itemElement.Attribute(UNIQUEID).Value == strUid)
                     {
                        removeElement = clipItem;
-                       thumbnailPath = titemelement.Attribute(THUMBNAILPATH).Value;
+                       thumbnailPath = itemElement.Attribute(THUMBNAILPATH).Value;
 
                        break;
                     }                 
