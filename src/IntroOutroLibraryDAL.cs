@@ -20,7 +20,6 @@ namespace Calvirel.BrabeLor.DAL
        private const string ITEM = "item";
        private const string TEXTAREAS = "textareas";
        private const string CLIP = "clip";
-       private const string TYPE = "type";
        private const string INTRO = "intro";
        private const string OUTRO = "outro";
        private const string LASTMODIFIEDTIME = "lastmodifiedtime";
@@ -150,7 +149,7 @@ namespace Calvirel.BrabeLor.DAL
                    type = OUTRO;
                }
                DateTime lastModified = System.IO.File.GetLastWriteTime(item.FullPath);
-               string thumpNailPath = SaveClipLibraryItemThumbNail(item.ThumbNail, item.Name);
+               string thumbNailPath = SaveClipLibraryItemThumbNail(item.ThumbNail, item.Name);
                XElement element = new XElement(CLIP,
                    new XAttribute(TYPE, type),
                    new XElement(ITEM,
@@ -160,7 +159,7 @@ namespace Calvirel.BrabeLor.DAL
                       new XAttribute(SOURCETYPE, ConvertSourceTypeToInt(item.SourceType)),
                       new XAttribute(DURATION, DirectShowUtil.GetVideoDuration(item.FullPath).ToString()),
                       new XAttribute(LASTMODIFIEDTIME, lastModified.ToString("o")),
-                      new XAttribute(THUMBNAILPATH, thumpNailPath),
+                      new XAttribute(THUMBNAILPATH, thumbNailPath),
                       new XElement(TEXTAREA)));
                m_clipelement.Add(element);
                m_clipelement.Save(m_libraryXmlFile);
@@ -183,9 +182,9 @@ namespace Calvirel.BrabeLor.DAL
        /// </summary>
        public string SaveClipLibraryItemThumbNail(BitmapSource itemThumbNailSource, string itemName)
        {
-           using (System.Drawing.Image ItemThumbNailImage = SelfDefineConvert.ConvertBitmapSourceToImage(itemThumbNailSource))
+           using (System.Drawing.Image image = SelfDefineConvert.ConvertBitmapSourceToImage(itemThumbNailSource))
            {
-               ItemThumbNailImage.Save(Folders.CreatClipLibraryThumbNailPath(itemName));
+               image.Save(Folders.CreatClipLibraryThumbNailPath(itemName));
            }
            return Folders.CreatClipLibraryThumbNailPath(itemName);
        }

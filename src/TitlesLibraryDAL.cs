@@ -63,8 +63,7 @@ namespace Calvirel.BrabeLor.DAL
         }
         protected override bool IsUpdateNeeded(string version)
         {
-            bool Result = false;
-            return Result;
+            return false;
         }
         #endregion
 
@@ -121,14 +120,13 @@ namespace Calvirel.BrabeLor.DAL
             bool bRes = false;
             try
             {
-                TimeSpan timeCode = duration;
-                string sThumbNailPath = SelfDefineConvert.ConvertBitmapSourceToString(thumbNail);
+                string thumbNailData = SelfDefineConvert.ConvertBitmapSourceToString(thumbNail);
                 XElement clipElem = new XElement(CLIP,
                         new XAttribute(UNIQUEID, guid.ToString()),
                         new XAttribute(NAME, name),
                         new XAttribute(FULLPATH, fullPath),
-                        new XAttribute(DURATION, timeCode.ToString()),
-                        new XAttribute(THUMBNAIL, sThumbNailPath)
+                        new XAttribute(DURATION, duration.ToString()),
+                        new XAttribute(THUMBNAIL, thumbNailData)
                      );
                 m_rootElement.Add(clipElem);
                 bRes = true;
@@ -225,12 +223,12 @@ namespace Calvirel.BrabeLor.DAL
 
         public Boolean AddTitleItemToRootElement(ILibraryItem item)
         {
-            Boolean renameResult = false;
+            Boolean result = false;
             m_clipelementXmlFile = Folders.GetClipLibraryXMLFile();
-            string element_name = TITLE;
+            string clipType = TITLE;
             if (item == null)
             {
-                return renameResult;
+                return result;
             }
             if (m_clipelement == null)
             {
@@ -248,53 +246,53 @@ namespace Calvirel.BrabeLor.DAL
                 catch (Exception exp)
                 {
                     Trace.Error("TilteLibraryDAL : failed to laod the xml file At AddTitleItemToRootElement", exp);
-                    return renameResult;
+                    return result;
                 }
             }
 
             try
             {
                 TitleItem titleItem = item as TitleItem;
-                string sThumbNailPath = SaveClipLibraryItemThumbNail(titleItem.ThumbNail, titleItem.Name);
+                string thumbNailPath = SaveClipLibraryItemThumbNail(titleItem.ThumbNail, titleItem.Name);
                 if (titleItem.LibraryType == LibraryName.CREDIT)
                 {
-                    element_name = CREDIT;
+                    clipType = CREDIT;
                 }
-                XElement newClip = new XElement(CLIP, new XAttribute(TYPE, element_name));
+                XElement newClip = new XElement(CLIP, new XAttribute(TYPE, clipType));
                 XElement newItem = new XElement(ITEM,
                         new XAttribute(UNIQUEID, titleItem.UniqueID.ToString()),
                         new XAttribute(NAME, titleItem.Name),
                         new XAttribute(FULLPATH, titleItem.FullPath),
                         new XAttribute(SOURCETYPE, ConvertSourceTypeToInt(item.SourceType)),
                         new XAttribute(DURATION, (titleItem.StopTime - titleItem.StartTime).ToString()),
-                        new XAttribute(THUMBNAILPATH, sThumbNailPath)
+                        new XAttribute(THUMBNAILPATH, thumbNailPath)
                      );
-                XElement xm = new XElement(TEXTAREAS);
-                SaveTextAreas(xm, titleItem.SupportedAreas);
-                newItem.Add(xm);
+                XElement textAreas = new XElement(TEXTAREAS);
+                SaveTextAreas(textAreas, titleItem.SupportedAreas);
+                newItem.Add(textAreas);
                 newClip.Add(newItem);
 
                 m_clipelement.AddFirst(newClip);
                 m_clipelement.Save(m_clipelementXmlFile);
-                renameResult = true;
+                result = true;
             }
             catch (Exception ex)
             {
                 Trace.Error("ClipLibrary fail to Add the TitleItem to Xml Element,Error : ", ex);
             }
 
-            return renameResult;
+            return result;
         }
 
         public string SaveClipLibraryItemThumbNail(BitmapSource itemThumbNailSource, string itemName)
         {
-            string txtThumbnailPath;
-            using (System.Drawing.Image img = SelfDefineConvert.ConvertBitmapSourceToImage(itemThumbNailSource))
+            string thumbnailPath;
+            using (System.Drawing.Image image = SelfDefineConvert.ConvertBitmapSourceToImage(itemThumbNailSource))
             {
-                txtThumbnailPath = Folders.CreatClipLibraryThumbNailPath(itemName);
-                img.Save(txtThumbnailPath);
+                thumbnailPath = Folders.CreatClipLibraryThumbNailPath(itemName);
+                image.Save(thumbnailPath);
             }
-            return txtThumbnailPath;
+            return thumbnailPath;
         }
 
         #endregion
