@@ -35,7 +35,7 @@ namespace Calvirel.BrabeLor.DAL {
 
         private const string VOLUME = "volume";
         private const string FADE = "fade";
-        private new const string TITLE = "title";
+        private const string TITLE = "title";
         private const string DIRECTOR = "director";
         private const string GRAPHICANGLE = "graphicangle";
         private const string GRAPHICSIZE = "graphicsize";
@@ -50,21 +50,20 @@ namespace Calvirel.BrabeLor.DAL {
             return m_dal;
         }
 
-		public MovieLibraryDAL(string strA)
+		public MovieLibraryDAL(string purpose)
 		{
 			m_libraryXmlFile = Folders.GetMovieLibraryXMLFile();
 			m_rootElement = CreateXMLDoc();
 		}
-		public bool AddMovieItemToLibraryXmlElement(ILibraryItem items)
+		public bool AddMovieItemToLibraryXmlElement(ILibraryItem item)
 		{
 
-			if (null == items)
+			if (null == item)
 				return false;
 			try
 			{
-				MovieItem temp = items as MovieItem;
-				XElement temp2 = new XElement(MOVIE, new XAttribute(NAME, temp.Name), new XAttribute(FULLPATH, temp.FullPath));
-				m_rootElement.Add(temp2);
+				MovieItem movieItem = item as MovieItem;
+				m_rootElement.Add(new XElement(MOVIE, new XAttribute(NAME, movieItem.Name), new XAttribute(FULLPATH, movieItem.FullPath)));
 				return true;
 			}
 
@@ -103,10 +102,10 @@ namespace Calvirel.BrabeLor.DAL {
 
 			try {
 				m_rootElement = XElement.Load(m_libraryXmlFile);
-                XAttribute attri = m_rootElement.Attribute(VERSION);
-                if (attri != null && IsUpdateNeeded(attri.Value))
+                XAttribute versionAttr = m_rootElement.Attribute(VERSION);
+                if (versionAttr != null && IsUpdateNeeded(versionAttr.Value))
                 {
-					Trace.Warning("the version of clip library Xml file  {0}  is incorrect.", (string)attri);
+					Trace.Warning("the version of clip library Xml file  {0}  is incorrect.", (string)versionAttr);
                     m_rootElement = CreateXMLDoc();
                 }
 			}
@@ -155,8 +154,8 @@ namespace Calvirel.BrabeLor.DAL {
 					movieName = GetValidStringValue(item, NAME);
 					description = GetValidStringValue(item, DESCRIPTION);
 					duration = GetValidTimeSpanValue(item, DURATION);
-					var tempThumbnail = GetValidStringValue(item, THUMBNAIL);
-					thumbnail = SelfDefineConvert.ConvertStringToBitmapSource(tempThumbnail);
+					var thumbnailData = GetValidStringValue(item, THUMBNAIL);
+					thumbnail = SelfDefineConvert.ConvertStringToBitmapSource(thumbnailData);
                     ret = true;
 					break;
                 }
@@ -198,8 +197,8 @@ namespace Calvirel.BrabeLor.DAL {
 						filePath = fullPath;
 						description = GetValidStringValue(movie, DESCRIPTION);
 						duration = GetValidTimeSpanValue(movie, DURATION);
-						var tempThumbnail = GetValidStringValue(movie, THUMBNAIL);
-						thumbnail = SelfDefineConvert.ConvertStringToBitmapSource(tempThumbnail);
+						var thumbnailData = GetValidStringValue(movie, THUMBNAIL);
+						thumbnail = SelfDefineConvert.ConvertStringToBitmapSource(thumbnailData);
 
 						ret = true;
 						break;
@@ -220,10 +219,10 @@ namespace Calvirel.BrabeLor.DAL {
 			XElement xml = CreateXMLDoc();
 			bool exceptionThrow = false;
 			try {
-				BitmapSource temp = thumbnail;
-				if (null == temp) {
+				BitmapSource movieThumbnail = thumbnail;
+				if (null == movieThumbnail) {
 					using (var bitmap = new System.Drawing.Bitmap(320, 240)) {
-						temp = SelfDefineConvert.ConvertBitmapToBitmapSource(bitmap, bitmap.Width, bitmap.Height);
+						movieThumbnail = SelfDefineConvert.ConvertBitmapToBitmapSource(bitmap, bitmap.Width, bitmap.Height);
 					}
 				}
 
@@ -234,7 +233,7 @@ namespace Calvirel.BrabeLor.DAL {
 											 new XAttribute(UNIQUEID, uniqueID),
 											 new XAttribute(DESCRIPTION, description),
 											 new XAttribute(DURATION, duration.ToString()),
-											 new XAttribute(THUMBNAIL, SelfDefineConvert.ConvertBitmapSourceToString(temp))
+											 new XAttribute(THUMBNAIL, SelfDefineConvert.ConvertBitmapSourceToString(movieThumbnail))
 				);
 
 				foreach (IMovieElement item in videos) {
@@ -322,9 +321,9 @@ namespace Calvirel.BrabeLor.DAL {
 
 		private void AppendIVolumeMovieElement(IMovieElement item, XElement node) {
 			if (item is IVolumeMovieElement) {
-				IVolumeMovieElement volumeElemennt = item as IVolumeMovieElement;
-				node.SetAttributeValue(VOLUME, volumeElemennt.Volume.ToString());
-				node.SetAttributeValue(FADE, Convert.ToInt32(volumeElemennt.Fade));
+				IVolumeMovieElement volumeElement = item as IVolumeMovieElement;
+				node.SetAttributeValue(VOLUME, volumeElement.Volume.ToString());
+				node.SetAttributeValue(FADE, Convert.ToInt32(volumeElement.Fade));
 			}
 		}
 
@@ -397,17 +396,12 @@ namespace Calvirel.BrabeLor.DAL {
 
 		private string[] GetMovieFiles(string movieLibraryXmlpath) {
 			List<string> movieArray = new List<string>();
-			XDocument xdoc = null;
-			try {
-				xdoc = XDocument.Load(movieLibraryXmlpath);
-				IEnumerable<XElement> movies = from c in xdoc.Descendants(MOVIE)
-											   select c;
-				foreach (XElement movie in movies) {
-					string fullPathMovie = GetValidStringValue(movie, FULLPATH);
-					movieArray.Add(fullPathMovie);
-				}
-			}
-			finally {
+			XDocument xdoc = XDocument.Load(movieLibraryXmlpath);
+			IEnumerable<XElement> movies = from c in xdoc.Descendants(MOVIE)
+										   select c;
+			foreach (XElement movie in movies) {
+				string fullPathMovie = GetValidStringValue(movie, FULLPATH);
+				movieArray.Add(fullPathMovie);
 			}
 
 			return movieArray.ToArray();
@@ -438,39 +432,32 @@ namespace Calvirel.BrabeLor.DAL {
                 Trace.Error("Movie Library DAL: Unable to get movie name from movie xml {0}, {1}", movieXmlFile, ex);
 				throw;
 			}
-			finally {
-			}
 
 			return ret;
 		}
 
 		private bool GetMovieItem(string movieXmlFile, ref string name, ref Guid uniqueID, ref string fullPath, ref string description, ref TimeSpan duration,
 								  ref BitmapSource thumbnail) {
-			XDocument xdoc = null;
 			bool ret = false;
-			try {
-				xdoc = XDocument.Load(movieXmlFile);
-				IEnumerable<XElement> movies = from c in xdoc.Descendants(MOVIE)
-											   select c;
-				foreach (XElement movie in movies) {
-                    uniqueID = ConvertToGuid(movie.Attribute(UNIQUEID).Value);
-					fullPath = GetValidStringValue(movie, FULLPATH);
-					name = GetValidStringValue(movie, NAME);
-					description = GetValidStringValue(movie, DESCRIPTION);
-					duration = GetValidTimeSpanValue(movie, DURATION);
-					var tempThumbnail = GetValidStringValue(movie, THUMBNAIL);
-					try {
-						thumbnail = SelfDefineConvert.ConvertStringToBitmapSource(tempThumbnail);
-					}
-					catch (Exception ex) {
-                        Trace.Error("Movie Library DAL: Error when loading thumbnail for movie {0}, {1}", movieXmlFile, ex);
-					}
-
-					ret = true;
-					break;
+			XDocument xdoc = XDocument.Load(movieXmlFile);
+			IEnumerable<XElement> movies = from c in xdoc.Descendants(MOVIE)
+										   select c;
+			foreach (XElement movie in movies) {
+                uniqueID = ConvertToGuid(movie.Attribute(UNIQUEID).Value);
+				fullPath = GetValidStringValue(movie, FULLPATH);
+				name = GetValidStringValue(movie, NAME);
+				description = GetValidStringValue(movie, DESCRIPTION);
+				duration = GetValidTimeSpanValue(movie, DURATION);
+				var thumbnailData = GetValidStringValue(movie, THUMBNAIL);
+				try {
+					thumbnail = SelfDefineConvert.ConvertStringToBitmapSource(thumbnailData);
 				}
-			}
-			finally {
+				catch (Exception ex) {
+                    Trace.Error("Movie Library DAL: Error when loading thumbnail for movie {0}, {1}", movieXmlFile, ex);
+				}
+
+				ret = true;
+				break;
 			}
 
 			return ret;
@@ -499,17 +486,17 @@ namespace Calvirel.BrabeLor.DAL {
 				}
 
 				XElement xdoc = XElement.Load(movieXmlFile);
-				IEnumerable<XElement> battleMovies = from c in xdoc.Descendants(MOVIE)
+				IEnumerable<XElement> movieElements = from c in xdoc.Descendants(MOVIE)
 													 select c;
-				if (battleMovies == null || battleMovies.Count() == 0) {
+				if (movieElements == null || movieElements.Count() == 0) {
 					return false;
 				}
 
 
-				movieTitle = GetValidStringValue(battleMovies.ElementAt(0), TITLE);
-				movieDirector = GetValidStringValue(battleMovies.ElementAt(0), DIRECTOR);
+				movieTitle = GetValidStringValue(movieElements.ElementAt(0), TITLE);
+				movieDirector = GetValidStringValue(movieElements.ElementAt(0), DIRECTOR);
 
-				foreach (XElement element in battleMovies.Descendants(ITEM)) {
+				foreach (XElement element in movieElements.Descendants(ITEM)) {
 					Enum.TryParse(element.Attribute(TYPE).Value, out LibraryName type);
 					string nodeName = GetValidStringValue(element, NAME);
 					string btName = string.Empty;
@@ -587,25 +574,24 @@ namespace Calvirel.BrabeLor.DAL {
 								}
 							}
 
-                            IMovieElement bt = new TransitionElement(transitionID, uniqueID, thumbnail, LibraryName.BarbieTransition, stopTime - startTime, fullpath, nodeName, btName);
-                            bt.ReferenceStartTime = startTime;
-                            bt.ReferenceStopTime = stopTime;
+                            IMovieElement transition = new TransitionElement(transitionID, uniqueID, thumbnail, LibraryName.BarbieTransition, stopTime - startTime, fullpath, nodeName, btName);
+                            transition.ReferenceStartTime = startTime;
+                            transition.ReferenceStopTime = stopTime;
 							
-							videos.Add(bt);
+							videos.Add(transition);
 							break;
 						case LibraryName.ClipMusic:
 						case LibraryName.ThemeMusic:
-							LibraryName nodeType = type == LibraryName.ClipMusic ? LibraryName.ClipMusic : LibraryName.ThemeMusic;
 							if (getThumbnail) {
 								thumbnail = File.Exists(fullpath)
-												? MusicLibraryDAL.GetInstance().GetThumbnail(nodeType == LibraryName.ThemeMusic)
+												? MusicLibraryDAL.GetInstance().GetThumbnail(type == LibraryName.ThemeMusic)
 												: Images.GetMissingFileThumbnail();
 							}
 
 							startTimeInFile = GetValidTimeSpanValue(element, STARTTIMEINFILE);
 							stopTimeInFile = GetValidTimeSpanValue(element, STOPTIMEINFILE);
 							
-							SoundElement music = new SoundElement(uniqueID, thumbnail, nodeType, fullpath, startTimeInFile, stopTimeInFile, nodeName, btName) { ReferenceStartTime = startTime, ReferenceStopTime = stopTime, Volume = GetValidVolumeValue(element, VOLUME), Fade = GetValidFadeValue(element, FADE) };
+							SoundElement music = new SoundElement(uniqueID, thumbnail, type, fullpath, startTimeInFile, stopTimeInFile, nodeName, btName) { ReferenceStartTime = startTime, ReferenceStopTime = stopTime, Volume = GetValidVolumeValue(element, VOLUME), Fade = GetValidFadeValue(element, FADE) };
 							musics.Add(music);
 							break;
 						case LibraryName.Graphic:
@@ -623,13 +609,13 @@ namespace Calvirel.BrabeLor.DAL {
 									thumbnail = Images.GetMissingFileThumbnail();
 								}
 							}
-							List<TextArea> gareas = null;
+							List<TextArea> graphicAreas = null;
 							if (textSupportType != TextSupportType.NotSupport) {
-								gareas = GetTextAreas(element);
+								graphicAreas = GetTextAreas(element);
 							}
 							
 							GraphicElement graphic = new GraphicElement(graphicID, uniqueID, thumbnail, LibraryName.Graphic, fullpath, nodeName,
-																		btName, gareas) {
+																		btName, graphicAreas) {
 																			TextType = textSupportType,
 																			ReferenceStartTime = startTime,
 																			ReferenceStopTime = stopTime,
@@ -676,16 +662,16 @@ namespace Calvirel.BrabeLor.DAL {
 			IEnumerable<XElement> movies = from c in m_rootElement.Descendants(MOVIE)
 			                               where String.Compare(GetValidStringValue(c, NAME), movieName, true) == 0
 			                               select c;
-			bool item = false;
+			bool found = false;
 			foreach (XElement movie in movies) {
 				movie.Remove();
 				m_rootElement.Save(m_libraryXmlFile);
-				item = true;
+				found = true;
 				ret = true;
 				break;
 			}
 
-			if (!item) {
+			if (!found) {
 				throw new ApplicationException(String.Format(Properties.Resources.MSG_MovieNotExist, movieName));
 			}
 
@@ -703,13 +689,13 @@ namespace Calvirel.BrabeLor.DAL {
 		}
 
 		public void Save() {
-        try {
-            m_rootElement.Save(m_libraryXmlFile);
-        }
-        catch (Exception ex) {
-                Trace.Error("Movie Library DAL: Error when save the movie library.", ex);
-            throw;
-        }
+			try {
+				m_rootElement.Save(m_libraryXmlFile);
+			}
+			catch (Exception ex) {
+				Trace.Error("Movie Library DAL: Error when save the movie library.", ex);
+				throw;
+			}
 		}
 
 		private string ConvertLibraryTypeToString(LibraryName name) {
@@ -751,17 +737,16 @@ namespace Calvirel.BrabeLor.DAL {
 					m_rootElement.Save(m_libraryXmlFile);
 
 					XElement xdoc = XElement.Load(movieNewPath);
-					IEnumerable<XElement> battleMovies = from c in xdoc.Descendants(MOVIE)
+					IEnumerable<XElement> movieElements = from c in xdoc.Descendants(MOVIE)
 														 select c;
-					foreach (
-						XElement movieNameRename in battleMovies) {
-						movieNameRename.SetAttributeValue(NAME, strRename);
+					foreach (XElement movieElement in movieElements) {
+						movieElement.SetAttributeValue(NAME, strRename);
 					}
 					xdoc.Save(movieNewPath);
 					result = movieNewPath;
 			}
 			catch (Exception ex) {
-					Trace.Error(string.Format("MovieLibraryDAL Error when Rename the item :{0}", ex));
+					Trace.Error("MovieLibraryDAL Error when Rename the item :{0}", ex);
 			}
 			return result;
 		}
@@ -775,10 +760,8 @@ namespace Calvirel.BrabeLor.DAL {
 			}
 
 			try {
-				XElement element;
-				XElement elementSource = null;
-					element = null;
-					elementSource = null;
+				XElement targetElement = null;
+				XElement sourceElement = null;
 				IEnumerable<XElement> sourceResults = from c in m_rootElement.Descendants(MOVIE)
 													  where String.Compare(GetValidStringValue(c, NAME), strSourceName, true) == 0
 													  select c;
@@ -788,14 +771,14 @@ namespace Calvirel.BrabeLor.DAL {
 													  select c;
 
 				foreach (XElement movie in sourceResults) {
-					elementSource = movie;
+					sourceElement = movie;
 				}
 				foreach (XElement movie in targetResults) {
-					element = movie;
+					targetElement = movie;
 				}
 
-				element.AddBeforeSelf(elementSource);
-				elementSource.Remove();
+				targetElement.AddBeforeSelf(sourceElement);
+				sourceElement.Remove();
 
 				m_rootElement.Save(m_libraryXmlFile);
 
