@@ -335,7 +335,7 @@ namespace Calvirel.BrabeLor.DAL
                     new XAttribute(FILENAME, filename),
                     new XAttribute(DESCRIPTION, description),
                     new XAttribute(DURATION, duration.ToString()),
-                    new XAttribute(TEXTTYPE, Convert.ToInt32(textType)),
+                    new XAttribute(TEXTTYPE, textType),
                     new XAttribute(THUMBNAIL, SelfDefineConvert.ConvertBitmapSourceToString(thumbNail)));
 
                 m_rootElement.Add(itemElement);
@@ -451,7 +451,7 @@ namespace Calvirel.BrabeLor.DAL
                     SaveTextAreas(xelement, item.SupportedAreas);
                 }
 
-                m_clipelement.Add(xelement as XObject);
+                m_clipelement.Add(xelement);
                 m_clipelement.Save(m_clipelementXmlFile);
                 result = true;
             }
@@ -502,9 +502,9 @@ namespace Calvirel.BrabeLor.DAL
                 var allXElements = from c in m_clipelement.Elements(EFFECT) select c;
                 foreach (var xelement in allXElements)
                 {
-                    if (xelement.Attribute(UNIQUEID).Value.ToString() == strSourceUid)
+                    if (xelement.Attribute(UNIQUEID).Value == strSourceUid)
                     { xelementSource = xelement; }
-                    if (xelement.Attribute(UNIQUEID).Value.ToString() == strTargetUid)
+                    if (xelement.Attribute(UNIQUEID).Value == strTargetUid)
                     { xelementTarget = xelement; }
 
                     if (null!= xelementSource&& null != xelementTarget)
@@ -566,7 +566,7 @@ namespace Calvirel.BrabeLor.DAL
                 var currentElements = from c in m_clipelement.Descendants(EFFECT) select c;
                 foreach (var currentElement in currentElements)
                 {
-                    if (currentElement.Attribute(UNIQUEID).Value.ToString() == guid && currentElement.Attribute(NAME).Value == name)
+                    if (currentElement.Attribute(UNIQUEID).Value == guid && currentElement.Attribute(NAME).Value == name)
                     {
                         currentElement.SetAttributeValue(NAME, newName);
                         result = true;

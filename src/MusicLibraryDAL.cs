@@ -61,8 +61,7 @@ namespace Calvirel.BrabeLor.DAL
         }
         protected override bool IsUpdateNeeded(string version)
         {
-            bool Result = false;
-            return Result;
+            return false;
         }
         #endregion
 
@@ -78,19 +77,19 @@ namespace Calvirel.BrabeLor.DAL
             bool res = false;
             try
             {
-                IEnumerable<XElement> clipElems = from c in m_rootElement.Descendants(MUSIC)
+                IEnumerable<XElement> musicElems = from c in m_rootElement.Descendants(MUSIC)
                                                   select c;
 
-                int totalCount = clipElems.Count();
+                int totalCount = musicElems.Count();
                 if ((index >= 0) && (totalCount > index))
                 {
-                    XElement clipElem = clipElems.ElementAt(index);
-                    uniqueID = ConvertToGuid(clipElem.Attribute(UNIQUEID).Value);
-                    name = GetValidStringValue(clipElem, NAME);
-                    fullPath = GetValidStringValue(clipElem, FULLPATH);
+                    XElement musicElem = musicElems.ElementAt(index);
+                    uniqueID = ConvertToGuid(musicElem.Attribute(UNIQUEID).Value);
+                    name = GetValidStringValue(musicElem, NAME);
+                    fullPath = GetValidStringValue(musicElem, FULLPATH);
 
-                    libraryname = ConvertStringToLibraryName(GetValidStringValue(clipElem, TYPE));
-                    sourceType = ConvertIntToSourceType(GetValidIntValue(clipElem, SOURCETYPE));
+                    libraryname = ConvertStringToLibraryName(GetValidStringValue(musicElem, TYPE));
+                    sourceType = ConvertIntToSourceType(GetValidIntValue(musicElem, SOURCETYPE));
                     res = true;
                 }
             }
@@ -116,13 +115,13 @@ namespace Calvirel.BrabeLor.DAL
             bool bRes = false;
             try
             {
-                IEnumerable<XElement> clipElems = from c in m_rootElement.Descendants(MUSIC)
+                IEnumerable<XElement> musicElems = from c in m_rootElement.Descendants(MUSIC)
                                                   where string.Compare(GetValidStringValue(c, UNIQUEID), guid, true) == 0
                                                   select c;
 
-                foreach (XElement clipElem in clipElems)
+                foreach (XElement musicElem in musicElems)
                 {
-                    clipElem.Remove();
+                    musicElem.Remove();
                     bRes = true;
                     break;
                 }
@@ -204,14 +203,14 @@ namespace Calvirel.BrabeLor.DAL
             }
             try
             {
-                IEnumerable<XElement> clipElems = from c in m_clipelement.Descendants(MUSIC)
+                IEnumerable<XElement> musicElems = from c in m_clipelement.Descendants(MUSIC)
                                                   select c;
 
-                foreach (XElement clipElem in clipElems)
+                foreach (XElement musicElem in musicElems)
                 {
-                    if (clipElem.Attribute(UNIQUEID).Value.ToString() == guid && clipElem.Attribute(NAME).Value == name)
+                    if (musicElem.Attribute(UNIQUEID).Value == guid && musicElem.Attribute(NAME).Value == name)
                     {
-                        clipElem.SetAttributeValue(NAME, newName);
+                        musicElem.SetAttributeValue(NAME, newName);
                         renameResult = true;
                         break;
                     }
@@ -243,11 +242,11 @@ namespace Calvirel.BrabeLor.DAL
 
         public Boolean AddMusicItemToRootElement(MusicItem item)
         {
-            Boolean renameResult = false;
+            Boolean result = false;
             Guid uid = item.UniqueID;
             if (string.IsNullOrEmpty(uid.ToString()))
             {
-                return renameResult;
+                return result;
             }
             if (m_clipelement == null)
             {
@@ -265,7 +264,7 @@ namespace Calvirel.BrabeLor.DAL
                 catch (Exception ex)
                 {
                     Trace.Error("MusiclibraryDAL : Load xml file failed At AddMusicItemToRootElement ", ex);
-                    return renameResult;
+                    return result;
                 }
                 m_rootElement = m_clipelement;
             }
@@ -282,22 +281,22 @@ namespace Calvirel.BrabeLor.DAL
 
                 m_clipelement.AddFirst(newItem);
                 m_clipelement.Save(m_libraryXmlFile);
-                renameResult = true;
+                result = true;
             }
             catch (Exception ex)
             {
                 Trace.Error("MusicLibraryDAL: failed to Add music item At AddMusicItemToRootElement ", ex);
-                renameResult = false;
+                result = false;
             }
-            return renameResult;
+            return result;
         }
 
         public Boolean RemoveMusicItemToRootElement(string strUid)
         {
-            Boolean renameResult = false;
+            Boolean result = false;
             if (string.IsNullOrEmpty(strUid))
             {
-                return renameResult;
+                return result;
             }
             if (m_clipelement == null)
             {
@@ -309,7 +308,7 @@ namespace Calvirel.BrabeLor.DAL
                 catch (Exception ex)
                 {
                     Trace.Error("ClipLibraryDAL : Load xml file failed At RemoveMusicItemToRootElement", ex);
-                    return renameResult;
+                    return result;
                 }
                 m_rootElement = m_clipelement;
 
@@ -317,35 +316,35 @@ namespace Calvirel.BrabeLor.DAL
             try
             {
                 XElement delNode = null;
-                IEnumerable<XElement> clipElems = from c in m_clipelement.Elements(MUSIC)
+                IEnumerable<XElement> musicElems = from c in m_clipelement.Elements(MUSIC)
                                                   select c;
 
-                foreach (XElement clipElem in clipElems)
+                foreach (XElement musicElem in musicElems)
                 {
-                    if (clipElem.Attribute(UNIQUEID).Value.ToString() == strUid)
+                    if (musicElem.Attribute(UNIQUEID).Value == strUid)
                     {
-                        delNode = clipElem;
+                        delNode = musicElem;
                         break;
                     }
                 }
                 delNode.Remove();
                 m_clipelement.Save(m_libraryXmlFile);
-                renameResult = true;
+                result = true;
             }
             catch (Exception ex)
             {
                 Trace.Error("MusicLibraryDAL: failed to Add music item At RemoveMusicItemToRootElement ", ex);
             }
 
-            return renameResult;
+            return result;
         }
 
         public Boolean SwitchMusicItemToRootElement(string strSourceUid, string strTargetUid)
         {
-            Boolean renameResult = false;
+            Boolean result = false;
             if (string.IsNullOrEmpty(strSourceUid) || String.IsNullOrEmpty(strTargetUid))
             {
-                return renameResult;
+                return result;
             }
             if (m_clipelement == null)
             {
@@ -363,7 +362,7 @@ namespace Calvirel.BrabeLor.DAL
                 catch (Exception ex)
                 {
                     Trace.Error("ClipLibraryDAL : Load xml file failed At SwitchMusicItemToRootElement", ex);
-                    return renameResult;
+                    return result;
                 }
                 m_rootElement = m_clipelement;
 
@@ -372,18 +371,18 @@ namespace Calvirel.BrabeLor.DAL
             {
                 XElement sourceElement = null;
                 XElement targetElement = null;
-                IEnumerable<XElement> clipElems = from c in m_clipelement.Elements(MUSIC)
+                IEnumerable<XElement> musicElems = from c in m_clipelement.Elements(MUSIC)
                                                   select c;
 
-                foreach (XElement clipElem in clipElems)
+                foreach (XElement musicElem in musicElems)
                 {
-                    if (clipElem.Attribute(UNIQUEID).Value.ToString() == strSourceUid)
+                    if (musicElem.Attribute(UNIQUEID).Value == strSourceUid)
                     {
-                        sourceElement = clipElem;
+                        sourceElement = musicElem;
                     }
-                    if (clipElem.Attribute(UNIQUEID).Value.ToString() == strTargetUid)
+                    if (musicElem.Attribute(UNIQUEID).Value == strTargetUid)
                     {
-                        targetElement = clipElem;
+                        targetElement = musicElem;
                     }
                     if (targetElement != null && sourceElement != null)
                     {
@@ -394,13 +393,13 @@ namespace Calvirel.BrabeLor.DAL
                 targetElement.AddBeforeSelf(sourceElement);
                 sourceElement.Remove();
                 m_clipelement.Save(m_libraryXmlFile);
-                renameResult = true;
+                result = true;
             }
             catch (Exception ex)
             {
                 Trace.Error("MusicLibraryDAL : failed to Switch At SwitchMusicItemToRootElement", ex);
             }
-            return renameResult;
+            return result;
         }
         #endregion
     }

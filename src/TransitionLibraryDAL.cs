@@ -37,9 +37,9 @@ namespace Calvirel.BrabeLor.DAL
         /// <returns>path of the saved thumbnail</returns>
         public string SaveTransitionLibraryItemThumbnail(BitmapSource itemThumbNailSource, string itemName)
         {
-            using (System.Drawing.Image titleImage = SelfDefineConvert.ConvertBitmapSourceToImage(itemThumbNailSource))
+            using (System.Drawing.Image image = SelfDefineConvert.ConvertBitmapSourceToImage(itemThumbNailSource))
             {
-                titleImage.Save(Folders.CreatTransitionLibraryThumbNailPath(itemName));
+                image.Save(Folders.CreatTransitionLibraryThumbNailPath(itemName));
             }
 
             return Folders.CreatTransitionLibraryThumbNailPath(itemName);
@@ -170,7 +170,7 @@ namespace Calvirel.BrabeLor.DAL
                  description = GetValidStringValue(element, DESCRIPTION);
                  filename = GetValidStringValue(element, FILENAME);
 
-                 fullPath = Calvirel.BrabeLor.Utils.Folders.GetTransitionFilePath(filename);
+                 fullPath = Folders.GetTransitionFilePath(filename);
                  if (!File.Exists(fullPath))
                  {
                      // Just log a warning if we can't find the file.
@@ -225,7 +225,7 @@ namespace Calvirel.BrabeLor.DAL
                   description = GetValidStringValue(element, DESCRIPTION);
                   filename = GetValidStringValue(element, FILENAME);
 
-                  fullPath = Calvirel.BrabeLor.Utils.Folders.GetTransitionFilePath(filename);
+                  fullPath = Folders.GetTransitionFilePath(filename);
                   duration = GetValidTimeSpanValue(element, DURATION);
                   sourceType = ConvertIntToSourceType(GetValidIntValue(element, SOURCETYPE));
 
@@ -326,15 +326,15 @@ namespace Calvirel.BrabeLor.DAL
                  foreach (XElement element in collection)
                  {
                     Guid uniqueID = ConvertToGuid(element.Attribute(UNIQUEID).Value);
-                    string thumbNailValue = GetValidStringValue(element, THUMBNAILPATH);
+                    string thumbnailPath = GetValidStringValue(element, THUMBNAILPATH);
                     BitmapSource thumbNail = null;
-                    if (!File.Exists(thumbNailValue))
+                    if (!File.Exists(thumbnailPath))
                     {
                         thumbNail = null;
                     }
                     else
                     {
-                        thumbNail = Images.GetImageThumbnail(thumbNailValue);
+                        thumbNail = Images.GetImageThumbnail(thumbnailPath);
                     
                         if (!m_thumbnailMap.ContainsKey(uniqueID))
                         {
@@ -465,11 +465,11 @@ namespace Calvirel.BrabeLor.DAL
 
                 foreach (XElement ele in collection)
                 {
-                    if (ele.Attribute(UNIQUEID).Value.ToString() == strSourceUid)
+                    if (ele.Attribute(UNIQUEID).Value == strSourceUid)
                     {
                         sourceElement = ele;
                     }
-                    if (ele.Attribute(UNIQUEID).Value.ToString() == strTargetUid)
+                    if (ele.Attribute(UNIQUEID).Value == strTargetUid)
                     {
                         targetElement = ele;
                     }
@@ -539,7 +539,7 @@ namespace Calvirel.BrabeLor.DAL
 
                 foreach(XElement ele in collection)
                 {
-                    if (ele.Attribute(UNIQUEID).Value.ToString() == guid && ele.Attribute(NAME).Value == name)
+                    if (ele.Attribute(UNIQUEID).Value == guid && ele.Attribute(NAME).Value == name)
                     {
                         // Update the attributes of the element itself
                         ele.SetAttributeValue(NAME, newName);
